@@ -1,0 +1,90 @@
+using System;
+using Android.Runtime;
+using Android.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using XamarinDocs.TouchEffect.Droid;
+using TouchTracking;
+using System.Linq;
+
+[assembly: ResolutionGroupName("XamarinDocs")]
+[assembly: ExportEffect(typeof(XamarinDocs.TouchEffect.Droid.TouchEffect), "TouchEffect")]
+namespace XamarinDocs.TouchEffect.Droid
+{
+    /// <summary>
+    /// Android half of TouchTracking.TouchEffect. It is found through the "XamarinDocs" group and
+    /// the "TouchEffect" name exported above.
+    /// </summary>
+    public class TouchEffect : PlatformEffect
+    {
+        Android.Views.View view;
+        Xamarin.Forms.View formsView;
+        TouchTracking.TouchEffect touchEffect;
+
+        protected override void OnAttached()
+        {
+            // Get the Android View corresponding to the Element that the effect is attached to
+            view = Control == null ? Container : Control;
+
+            // Get access to the TouchEffect class in the .NET Standard library
+            touchEffect = (TouchTracking.TouchEffect)Element.Effects.FirstOrDefault(e => e is TouchTracking.TouchEffect);
+
+            // Without a shared TouchEffect or a native view no handler is attached and OnTouch
+            // never runs. Invoke can therefore rely on formsView and touchEffect being set.
+            if (touchEffect != null && view != null)
+            {
+                formsView = (Xamarin.Forms.View)Element;
+
+                // Set event handler on View
+                view.Touch += OnTouch;
+            }
+        }
+
+        protected override void OnDetached()
+        {
+        }
+
+        private void OnTouch(object sender, System.EventArgs args)  // Method that runs for Android touch events
+        {
+            TouchActionType touchActionType = TouchActionType.Cancelled;
+            Android.Views.View view = (Android.Views.View)sender;
+            MotionEvent motionEvent = ((Android.Views.View.TouchEventArgs)args).Event;
+            // Every other action, including a second finger's pointer down and up, is reported as
+            // Cancel.
+            switch (motionEvent.ActionMasked)
+            {
+                case MotionEventActions.Down:
+                    Invoke(MotionEventActions.Down, motionEvent);
+                    break;
+                case MotionEventActions.Move:
+                    Invoke(MotionEventActions.Move, motionEvent);
+                    break;
+                case MotionEventActions.Up:
+                    Invoke(MotionEventActions.Up, motionEvent);
+                    break;
+                case MotionEventActions.Cancel:
+                default:
+                    Invoke(MotionEventActions.Cancel, motionEvent);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// IsInContact is always true here, even for Up and Cancel.
+        /// </summary>
+        private void Invoke(MotionEventActions touchActionType, MotionEvent motionEvent)
+        {
+            // RawX and RawY are screen pixels, not relative to the view, and are divided by the
+            // element's Scale. For example, RawX 600 with Scale 2 gives x 300.
+            int x = (int)(motionEvent.RawX / formsView.Scale);
+            int y = (int)(motionEvent.RawY / formsView.Scale);
+
+            // Call the method
+            touchEffect.OnTouchAction(formsView,
+                new TouchActionEventArgs(motionEvent.Handle.ToInt64(),
+                                         (TouchActionType)touchActionType,
+                                         new Point(x, y),
+                                         true));
+        }
+    }
+}
