@@ -7,6 +7,10 @@ namespace GSystem
 {
     public class GInAppProduct
     {
+        public static readonly int STATUS_OWNED = (int)GInAppStatus.Owned;
+        public static readonly int STATUS_INTRIAL = (int)GInAppStatus.Allow;
+        public static readonly int STATUS_INQUEUE = (int)GInAppStatus.Deny;
+
         public string m_pDescription;
         public string m_pProductId;     /* The PrireTor product id, if null then no id, just a store id */
         public string m_pStoreId;       /* Product id in the purchase stream domain */
@@ -41,6 +45,12 @@ namespace GSystem
         /// downloaded is set. The store id is empty rather than null so LoadFromConfig accepts it
         /// after a save.
         /// </summary>
+        public GInAppProduct(GInAppProducts pProducts, string pProductId, string pStoreId) : this()
+        {
+            m_pProductId = pProductId;
+            m_pStoreId = pStoreId;
+        }
+
         public GInAppProduct(string pDescription, string pProductId, string pName)
         {
             m_pDescription = pDescription;

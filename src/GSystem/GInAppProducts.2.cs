@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace GSystem
 {
-    public class GInAppProducts
+    public partial class GInAppProducts
     {
         public GInAppProducts()
         {

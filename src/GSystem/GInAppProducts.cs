@@ -5,14 +5,13 @@ using System.Text;
 using System.Threading.Tasks;
 using System.IO;
 
-using GSystemInterop;
 
 using Plugin.InAppBilling;
 using GApp;
 
 namespace GSystem
 {
-    public class GInAppProducts : List<GInAppProduct>, IGInetAdvise
+    public partial class GInAppProducts : List<GInAppProduct>, IGInetAdvise
     {
         private string m_pProductFolder;
         private GInAppProduct m_pDownloadProduct;
@@ -333,7 +332,7 @@ namespace GSystem
             }
             catch(InAppBillingPurchaseException ex)
             {
-                result = ex.PurchaseError;
+                result = (GInAppErrors)ex.PurchaseError;
             }
             catch(Exception)
             {

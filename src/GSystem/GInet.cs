@@ -55,7 +55,7 @@ namespace GSystem
 				{
 					// A cancelled file download reports Canceled, any other error Fail, with zero
 					// bytes.
-					m_pAdvise.DownloadEnd(this, m_id, args.Cancelled ? GResult.Canceled : GResult.Fail, 0);
+					m_pAdvise.DownloadEnd(this, m_id, args.Cancelled ? GResult.Cancelled : GResult.Fail, 0);
 					return;
 				}
 				// A finished file download always reports 100 here, whatever the real size was.

@@ -137,6 +137,73 @@ namespace GSystem
 		{
 		}
 	}
+	public class GRectF
+	{
+		protected float x;
+		protected float y;
+		protected float width;
+		protected float height;
+		public float m_x
+		{
+			get
+			{
+				return x;
+			}
+		}
+		public float m_y
+		{
+			get
+			{
+				return y;
+			}
+		}
+		public float m_width
+		{
+			get
+			{
+				return width;
+			}
+		}
+		public float m_height
+		{
+			get
+			{
+				return height;
+			}
+		}
+		public GRectF()
+		{
+			x = 0;
+			y = 0;
+			width = 0;
+			height = 0;
+		}
+		public GRectF(GRectF rect)
+		{
+			x = rect.m_x;
+			y = rect.m_y;
+			width = rect.m_width;
+			height = rect.m_height;
+		}
+		public GRectF(GRect rect)
+		{
+			x = rect.m_x;
+			y = rect.m_y;
+			width = rect.m_width;
+			height = rect.m_height;
+		}
+		public GRectF(float xin, float yin, float widthin, float heightin)
+		{
+			x = xin;
+			y = yin;
+			width = widthin;
+			height = heightin;
+		}
+		public SkiaSharp.SKRect ToSKRect()
+		{
+			return new SkiaSharp.SKRect(x, y, x + width, y + height);
+		}
+	}
 	public class GRectFMutable : GRectF
 	{
 		public new float m_x
@@ -196,6 +263,74 @@ namespace GSystem
 		{
 		}
 	}
+	public class GPoint
+	{
+		protected int x;
+		protected int y;
+		public int m_x
+		{
+			get
+			{
+				return x;
+			}
+		}
+		public int m_y
+		{
+			get
+			{
+				return y;
+			}
+		}
+		public GPoint()
+		{
+			x = 0;
+			y = 0;
+		}
+		public GPoint(GPoint point)
+		{
+			x = point.m_x;
+			y = point.m_y;
+		}
+		public GPoint(int xin, int yin)
+		{
+			x = xin;
+			y = yin;
+		}
+	}
+	public class GPointMutable : GPoint
+	{
+		public new int m_x
+		{
+			get
+			{
+				return x;
+			}
+			set
+			{
+				x = value;
+			}
+		}
+		public new int m_y
+		{
+			get
+			{
+				return y;
+			}
+			set
+			{
+				y = value;
+			}
+		}
+		public GPointMutable() : base()
+		{
+		}
+		public GPointMutable(GPoint point) : base(point)
+		{
+		}
+		public GPointMutable(int x, int y) : base(x, y)
+		{
+		}
+	}
 	public class GPointF
 	{
 		protected float x;
@@ -228,6 +363,34 @@ namespace GSystem
 		{
 			x = xin;
 			y = yin;
+		}
+	}
+	public class GPointFMutable : GPointF
+	{
+		public new float m_x
+		{
+			get
+			{
+				return x;
+			}
+			set
+			{
+				x = value;
+			}
+		}
+		public new float m_y
+		{
+			get
+			{
+				return y;
+			}
+			set
+			{
+				y = value;
+			}
+		}
+		public GPointFMutable() : base()
+		{
 		}
 	}
 	public class GSize
@@ -264,6 +427,40 @@ namespace GSystem
 			cy = cyin;
 		}
 	}
+	public class GSizeMutable : GSize
+	{
+		public new int m_cx
+		{
+			get
+			{
+				return cx;
+			}
+			set
+			{
+				cx = value;
+			}
+		}
+		public new int m_cy
+		{
+			get
+			{
+				return cy;
+			}
+			set
+			{
+				cy = value;
+			}
+		}
+		public GSizeMutable() : base()
+		{
+		}
+		public GSizeMutable(GSize size) : base(size)
+		{
+		}
+		public GSizeMutable(int cx, int cy) : base(cx, cy)
+		{
+		}
+	}
 	public class GSizeF
 	{
 		protected float cx;
@@ -296,6 +493,34 @@ namespace GSystem
 		{
 			cx = cxin;
 			cy = cyin;
+		}
+	}
+	public class GSizeFMutable : GSizeF
+	{
+		public new float m_cx
+		{
+			get
+			{
+				return cx;
+			}
+			set
+			{
+				cx = value;
+			}
+		}
+		public new float m_cy
+		{
+			get
+			{
+				return cy;
+			}
+			set
+			{
+				cy = value;
+			}
+		}
+		public GSizeFMutable() : base()
+		{
 		}
 	}
 	public class GColor

@@ -1,6 +1,5 @@
 namespace GSystem
 {
-	using RalleTix.GApp;
 
 	/// <summary>
 	/// Sends a licence registration request through GInet and passes the outcome to the advise

@@ -84,6 +84,21 @@ namespace GSystem
 			return m_stream;
 		}
 
+		/// <summary>
+		/// Empties the stream so that what is written next starts it anew.
+		/// </summary>
+		public GResult Truncate()
+		{
+			if (m_stream == null || !m_stream.CanWrite)
+			{
+				return GResult.Fail;
+			}
+			m_read = null;
+			m_stream.SetLength(0);
+			m_write = new StreamWriter(m_stream) { AutoFlush = true };
+			return GResult.Ok;
+		}
+
 		public void UngetChar(int ch)
 		{
 			m_lastCh = ch;

@@ -1,7 +1,6 @@
 namespace GSystem
 {
 	using System.Collections.Generic;
-	using RalleTix.GApp;
 
 	/// <summary>
 	/// One visual state of a style, keyed by its state name, with an optional image, a foreground
@@ -363,7 +362,7 @@ namespace GSystem
 		{
 			GConfig config;
 			GResult gret;
-			if ((gret = GConfig.CreateConfig(pPath, out config)) == GResult.Ok)
+			if ((gret = GConfig.CreateConfig(pPath, out config, true)) == GResult.Ok)
 			{
 				GConfig colors;
 				GConfig elements;

@@ -45,7 +45,7 @@ namespace GSystem
 			// creates the directory that holds the path; GetDirectoryName then strips "/dst"
 			// again.
 			GetAbsolutePath(pFolder + "/dst", out string pAbsFolder, true);
-			string pDst = Path.GetDirectoryName(pAbsFolder);
+			string pDst = System.IO.Path.GetDirectoryName(pAbsFolder);
 			try
 			{
 				// Any failure, including a file that already exists at the destination, returns
@@ -213,7 +213,7 @@ namespace GSystem
 			pRet = String.Format("{0}/{1}", szPackage, file);
 			if (write)
 			{
-				string path = Path.GetDirectoryName(pRet);
+				string path = System.IO.Path.GetDirectoryName(pRet);
 				try { Directory.CreateDirectory(path); }
 				catch {
 					return GResult.Fail;

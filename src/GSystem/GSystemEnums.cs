@@ -136,6 +136,35 @@ namespace GSystem
         Hide = 64,
     }
 
+    // The object flag bits of GameObjectFlag under the names the engine and the game read them by.
+    internal static class GameObjectFlags
+    {
+        public const uint Selectable = (uint)GameObjectFlag.Selectable;
+        public const uint ShowRect = (uint)GameObjectFlag.ShowSelected;
+        public const uint DragCopy = (uint)GameObjectFlag.Dragable;
+        public const uint Hidden = (uint)GameObjectFlag.Hide;
+    }
+
+    internal static class GObject
+    {
+        public enum Flags
+        {
+            Selectable = (int)GameObjectFlag.Selectable,
+            Enabled = (int)GameObjectFlag.Moveable,
+            NoScale = 128,
+        }
+    }
+
+    // Sprite path flags (GameSpriteFlags) as SetPath takes them.
+    internal static class GPath
+    {
+        public enum Type
+        {
+            None = 0,
+            Stay = (int)GameSpriteFlags.Repeat,
+        }
+    }
+
     public enum GameObjectType
     {
         Unknown = 0,
@@ -162,12 +191,6 @@ namespace GSystem
     internal enum GameTextFlags
     {
         ParseWords = 1,
-    }
-
-    internal enum PathFlags
-    {
-        None = 0,
-        NoScale = 1,
     }
 
     internal struct VelocitySample

@@ -15,6 +15,10 @@ namespace GSystem
         GResult OnClicked(GButton pButton, int ctlId);
     }
 
+    public interface IGControlAdvise
+    {
+    }
+
     public interface IGControlManager
     {
         void Connect(GWindow pWindow);

@@ -259,7 +259,7 @@ namespace GSystem
 
 		public void Paint(GDC pDC, GRectF rect, GamePaint flags = GamePaint.All)
 		{
-			if (m_state == GameEngineState.Running)
+			if (m_state == GameEngineState.Run)
 			{
 				if ((flags & GamePaint.Background) != 0)
 				{

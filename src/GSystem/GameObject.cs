@@ -110,6 +110,10 @@ namespace GSystem
             // default mask replaces all flags.
             m_objFlags = (m_objFlags & ~mask) | (flags & mask);
         }
+        public bool IsMoveable()
+        {
+            return (m_objFlags & (uint)GameObjectFlag.Moveable) != 0;
+        }
         public void SetTimer(float time)
         {
 

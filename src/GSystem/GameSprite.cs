@@ -189,7 +189,7 @@ namespace GSystem
 			ClearList(false);
 			m_pCropData = null;
 
-			if ((pCrop != null) && (GConfig.CreateConfig(pCrop, out pConfig) == GResult.Ok))
+			if ((pCrop != null) && (GConfig.CreateConfig(pCrop, out pConfig, true) == GResult.Ok))
 			{
 				m_pCropData = new CropData[count];
 			}

@@ -9,7 +9,6 @@ using GSystem;
 using Xamarin;
 using Xamarin.Forms;
 using SkiaSharp;
-using AmazonIapV2;
 using Xamarin.Essentials;
 
 namespace Game
@@ -410,7 +409,7 @@ namespace Game
 
 			m_engine.SetAdvise(m_pApplication, this);
 			m_engine.SetDesignDim(0, 0);
-			m_engine.SetBackground(null);
+			m_engine.SetBackground((GImage)null);
 			if (!runTutorial)
 			{
 				LoadPuzzle();
@@ -1584,7 +1583,7 @@ namespace Game
 					DisplayHelpWindow();
 					break;
 				case (int)Ids.MyGames:
-					m_myGamesPage.DisplayMyGamesWindow();
+					m_myGamesPage.DisplayMyGamesWindow("MyGames");
 					break;
 				case (int)Ids.OptionsBackMap:
 					DisplayMainWindow();
@@ -2028,7 +2027,7 @@ namespace Game
 			if (m_pAnimationTimer != null)
 			{
 				m_iFinalAnimation = true;
-				m_pAnimationTimer.Start(Game.FadeTime);
+				m_pAnimationTimer.Start(Game.FadeTime, false);
 			}
 
 			InvalidateGame();
@@ -3037,7 +3036,7 @@ namespace Game
 			m_engine.SetDesignDim(0, 0);
 			DeletePainter();
 			m_cardSet.LoadPuzzleFromConfig(pConfig, m_puzzle);
-			m_pPainter = new GriddlerPuzzlePainter(m_puzzle, this);
+			m_pPainter = new GriddlerPuzzlePainter(m_puzzle, this, this);
 			m_isTutorial = true;
 			m_pPainter.SetTutorial(true);
 			m_engine.Unlock();
@@ -3405,11 +3404,11 @@ namespace Game
 						if (m_jigsaw)
 						{
 
-							m_completedPic[i].SetPath(animatePicPath, winRect.m_width / 2, winRect.m_height / 2, gWinPos.m_x, gWinPos.m_y, 1.0f, gEndScale, SHRINK_TIME);
+							m_completedPic[i].SetPath(animatePicPath, winRect.m_width / 2, winRect.m_height / 2, gWinPos.m_x, gWinPos.m_y, 1.0f, gEndScale, SHRINK_TIME, (int)GPath.Type.None);
 						}
 						else
 						{
-							m_completedPic[i].SetPath(animatePicPath, PaintingOffsetX + PaintingWid / 2, PaintingOffsetY + PaintingHgt / 2, PaintingOffsetX + gWinPos.m_x, gWinPos.m_y, 1.0f, gEndScale, SHRINK_TIME);
+							m_completedPic[i].SetPath(animatePicPath, PaintingOffsetX + PaintingWid / 2, PaintingOffsetY + PaintingHgt / 2, PaintingOffsetX + gWinPos.m_x, gWinPos.m_y, 1.0f, gEndScale, SHRINK_TIME, (int)GPath.Type.None);
 						}
 					}
 				}
@@ -3493,11 +3492,11 @@ namespace Game
 					m_flame.Load("Flame/flame.png", 10, "Flame/crop.xml");
 				}
 				m_leftFlame.SetImage(m_flame, (int)(640 * scaleX), (int)(480 * scaleY));
-				m_leftFlame.AddImageSequence(0, 9, 0.2f);
+				m_leftFlame.AddImageSequence(0, 9, 0.2f, false, true);
 				m_leftFlame.SetPath((int)(102 * scaleX), (int)(610 * scaleY), (int)GPath.Type.Stay);
 				m_rightFlame.SetImage(m_flame, (int)(640 * scaleX), (int)(480 * scaleY));
-				m_rightFlame.AddImageSequence(5, 9, 0.15f);
-				m_rightFlame.AddImageSequence(0, 4, 0.15f);
+				m_rightFlame.AddImageSequence(5, 9, 0.15f, false, true);
+				m_rightFlame.AddImageSequence(0, 4, 0.15f, false, false);
 				m_rightFlame.SetPath((int)(918 * scaleX), (int)(610 * scaleY), (int)GPath.Type.Stay);
 			}
 
@@ -3633,11 +3632,11 @@ namespace Game
 				m_iFinalAnimation = false;
 				if (m_jigsaw)
 				{
-					m_pAnimationTimer.Start(Game.SHRINK_TIME + 0.5f);
+					m_pAnimationTimer.Start(Game.SHRINK_TIME + 0.5f, false);
 				}
 				else
 				{
-					m_pAnimationTimer.Start(Game.SHRINK_TIME + 1.5f);
+					m_pAnimationTimer.Start(Game.SHRINK_TIME + 1.5f, false);
 				}
 				m_playPage.m_Puzzle.AnimateStart();
 			}

@@ -53,7 +53,7 @@ namespace Game
         {
             string userFolder = GriddlerPuzzle.GetPuzzleFolder(currentVersion);
             string fpath;
-            GSystem.GSystem.GetAbsolutePath(userFolder, out fpath);
+            GSystem.GSystem.GetAbsolutePath(userFolder, out fpath, false);
             string[] files = Directory.GetFiles(fpath, userSignature+"*");
             foreach (string file in files)
             {
@@ -184,7 +184,7 @@ namespace Game
             GConfig pNewConfig;
             int n = GetPuzzleInfoCount();
             GriddlerPuzzle.GetPuzzlePath(userSignature, cardId, currentVersion, out fpath);
-            if (GConfig.CreateConfig(fpath, out pNewConfig, true) == GStatus.Value.OK)
+            if (GConfig.CreateConfig(fpath, out pNewConfig, true) == GResult.Ok)
             {
                 m_pPuzzleOrder = pNewConfig.GetIntList("PuzzleOrder");
             }
@@ -201,7 +201,7 @@ namespace Game
                 int n = GetPuzzleInfoCount();
                 String fpath;
                 GriddlerPuzzle.GetPuzzlePath(userSignature, cardId, currentVersion, out fpath);
-                if (GConfig.CreateConfig(fpath, out pNewConfig, false) == GStatus.Value.OK)
+                if (GConfig.CreateConfig(fpath, out pNewConfig, false) == GResult.Ok)
                 {
                     pNewConfig.WriteIntList("PuzzleOrder", m_pPuzzleOrder);
                     pNewConfig.Save();

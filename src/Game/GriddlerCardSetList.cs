@@ -154,13 +154,13 @@ namespace Game
             pStarted = false;
 
             GConfig pRowStateConfig;
-            if (pState.GetSection("Board/Row", out pRowStateConfig, null, true, true) == GStatus.Value.OK)
+            if (pState.GetSection("Board/Row", out pRowStateConfig, null, true, true) == GResult.Ok)
             {
                 result = true;
                 while (true)
                 {
                     string state0;
-                    if (pRowStateConfig.GetString(null, out state0) == GStatus.Value.OK)
+                    if (pRowStateConfig.GetString(null, out state0) == GResult.Ok)
                         foreach (char c in state0)
                         {
                             if (c == 'x' || c == 'o')
@@ -168,7 +168,7 @@ namespace Game
                             else
                                 pStarted = true;
                         }
-                    if (pRowStateConfig.NextSection() != GStatus.Value.OK)
+                    if (pRowStateConfig.NextSection() != GResult.Ok)
                         break;
                 }
             }
@@ -203,11 +203,11 @@ namespace Game
                         int nStarted = 0;
                         int nSolved = 0;
                         GConfig pConfig;
-                        if (GConfig.CreateConfig(fpath, out pConfig, true) == GStatus.Value.OK)
+                        if (GConfig.CreateConfig(fpath, out pConfig, true) == GResult.Ok)
                         {
                             pConfig.GetInt("nPuzzles", out nPuzzles, 0);
                             GConfig pSubConfig;
-                            if (nPuzzles != 0 && pConfig.GetSection("PuzzleState", out pSubConfig, null, true, true) == GStatus.Value.OK)
+                            if (nPuzzles != 0 && pConfig.GetSection("PuzzleState", out pSubConfig, null, true, true) == GResult.Ok)
                             {
                                 while (true)
                                 {
@@ -217,7 +217,7 @@ namespace Game
                                     if (started)
                                         nStarted++;
 
-                                    if (pSubConfig.NextSection() != GStatus.Value.OK)
+                                    if (pSubConfig.NextSection() != GResult.Ok)
                                         break;
                                 }
                             }

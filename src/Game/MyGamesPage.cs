@@ -404,15 +404,15 @@ namespace Game
             switch (m_myGamesCompare)
             {
                 case GInAppProducts.CompareType.NewestFirst:
-                    m_Sort.SetButtonImages("mygamesoldest.png", "mygamesoldest_pressed.png");
+                    m_Sort.SetButtonImages("mygamesoldest.png", "mygamesoldest_pressed.png", null, null);
                     m_myGamesCompare = GInAppProducts.CompareType.OldestFirst;
                     break;
                 case GInAppProducts.CompareType.OldestFirst:
-                    m_Sort.SetButtonImages("mygamesalpha.png", "mygamesalpha_pressed.png");
+                    m_Sort.SetButtonImages("mygamesalpha.png", "mygamesalpha_pressed.png", null, null);
                     m_myGamesCompare = GInAppProducts.CompareType.Alphabetical;
                     break;
                 case GInAppProducts.CompareType.Alphabetical:
-                    m_Sort.SetButtonImages("mygamesnewest.png", "mygamesnewest_pressed.png");
+                    m_Sort.SetButtonImages("mygamesnewest.png", "mygamesnewest_pressed.png", null, null);
                     m_myGamesCompare = GInAppProducts.CompareType.NewestFirst;
                     break;
             }

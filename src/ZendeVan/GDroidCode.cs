@@ -1,12 +1,17 @@
 using System.Text;
 
-using ZendeVan;
+using GSystem;
 using System.Collections.Generic;
 using System;
 using Android.Views.InputMethods;
 using Android.Views;
 
-namespace ZendeVan
+[assembly: Xamarin.Forms.Dependency(typeof(PrireTor.Droid.PackageNameDroid))]
+[assembly: Xamarin.Forms.Dependency(typeof(PrireTor.Droid.AndroidKeyboardClick))]
+[assembly: Xamarin.Forms.Dependency(typeof(PrireTor.Droid.AndroidForceKeyboardDismissalService))]
+[assembly: Xamarin.Forms.Dependency(typeof(PrireTor.Droid.BaseUrlDroid))]
+
+namespace GSystem
 {
     public class GXmlNode
     {
@@ -173,52 +178,52 @@ namespace ZendeVan
 
                 if (ch == '&')
                 {
-                    if (ZendeVan.CompareStrings(pAmp, pSrc, pAmp.Length) == 0)
+                    if (GSystem.CompareStrings(pAmp, pSrc.Substring(i + 1), pAmp.Length) == 0)
                     {
                         sb.Append('&');
                         i += pAmp.Length;
                     }
-                    else if (ZendeVan.CompareStrings(pDQuot, pSrc, pDQuot.Length) == 0)
+                    else if (GSystem.CompareStrings(pDQuot, pSrc.Substring(i + 1), pDQuot.Length) == 0)
                     {
                         sb.Append('"');
                         i += pDQuot.Length;
                     }
-                    else if (ZendeVan.CompareStrings(pLt, pSrc, pLt.Length) == 0)
+                    else if (GSystem.CompareStrings(pLt, pSrc.Substring(i + 1), pLt.Length) == 0)
                     {
                         sb.Append('<');
                         i += pLt.Length;
                     }
-                    else if (ZendeVan.CompareStrings(pGt, pSrc, pGt.Length) == 0)
+                    else if (GSystem.CompareStrings(pGt, pSrc.Substring(i + 1), pGt.Length) == 0)
                     {
                         sb.Append('>');
                         i += pGt.Length;
                     }
-                    else if (ZendeVan.CompareStrings(pApos, pSrc, pApos.Length) == 0)
+                    else if (GSystem.CompareStrings(pApos, pSrc.Substring(i + 1), pApos.Length) == 0)
                     {
                         sb.Append('\'');
                         i += pApos.Length;
                     }
-                    else if (ZendeVan.CompareStrings(pQuot, pSrc, pQuot.Length) == 0)
+                    else if (GSystem.CompareStrings(pQuot, pSrc.Substring(i + 1), pQuot.Length) == 0)
                     {
                         sb.Append('"');
                         i += pQuot.Length;
                     }
-                    else if (pSrc[i] == '#')
+                    else if (i + 1 < pSrc.Length && pSrc[i + 1] == '#')
                     {
                         val = 0;
-                        i++;
-                        while (pSrc[i] >= '0' && pSrc[i] <= '9')
+                        i += 2;
+                        while (i < pSrc.Length && pSrc[i] >= '0' && pSrc[i] <= '9')
                         {
-                            val = (val * 10) + pSrc[0] - '0';
+                            val = (val * 10) + pSrc[i] - '0';
                             i++;
                         }
-                        sb.Append(val);
+                        sb.Append((char)val);
 
-                        if (pSrc[i] == ';')
-                            i++;
+                        if (i >= pSrc.Length || pSrc[i] != ';')
+                            i--;
                     }
                     else
-                        sb.Append(ch);
+                        sb.Append((char)ch);
                 }
                 else
                     sb.Append((char)ch);
@@ -418,7 +423,7 @@ namespace ZendeVan
                     {
                         if ((res = ReadTag(pXml, out string tag)) != GResult.Ok)
                             return res;
-                        if (m_pTag != null && ZendeVan.CompareStrings(tag, m_pTag) == 0)
+                        if (m_pTag != null && GSystem.CompareStrings(tag, m_pTag) == 0)
                             break;
                         pXml.LogError(string.Format("The opening tag '{0}' does not match the closing '{1}'", m_pTag, tag));
                         return GResult.Fail;
@@ -646,7 +651,7 @@ namespace ZendeVan
 
             for (i = idx; i < m_nodes.Count; i++)
             {
-                if (ZendeVan.CompareStrings(tag, m_nodes[i].m_pTag) == 0)
+                if (GSystem.CompareStrings(tag, m_nodes[i].m_pTag) == 0)
                 {
                     if (pTag.Length != 0)
                     {
@@ -660,7 +665,7 @@ namespace ZendeVan
                         return res;
                     }
                     string v = m_nodes[i].m_pValue;
-                    if (pValue == null || (v != null && ZendeVan.CompareStrings(pValue, v) == 0))
+                    if (pValue == null || (v != null && GSystem.CompareStrings(pValue, v) == 0))
                     {
                         pIdx = i;
                         pRet = m_nodes[i];
@@ -941,6 +946,14 @@ namespace PrireTor.Droid
         {
         }
         public string PackageName => global::Android.App.Application.Context.PackageName;
+    }
+    // The app's Android assets, where the help pages live.
+    public class BaseUrlDroid : IBaseUrl
+    {
+        public string Get()
+        {
+            return "file:///android_asset/";
+        }
     }
     public class AndroidKeyboardClick : IKeyboardClick
     {

@@ -1,4 +1,4 @@
-namespace ZendeVan
+namespace GSystem
 {
 	class XmlAttribute
 	{
