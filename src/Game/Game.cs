@@ -961,6 +961,12 @@ namespace Game
 						m_userAccounts.SetCurrentOversizeMessage(true);
 					}
 					break;
+				case (int)Ids.ImageMessage:
+					if (idx != 0)
+					{
+						m_userAccounts.SetCurrentDisplayImageMessage(false);
+					}
+					break;
 			}
 		}
 
@@ -1522,7 +1528,7 @@ namespace Game
 				}
 				m_completedPic[i].ClearImages();
 
-				m_completedPic[i].SetFlags((uint)GObject.Flags.Enabled, ~0u);
+				m_completedPic[i].SetFlags((uint)GObject.Flags.Selectable, ~0u);
 				m_completedPic[i].SetImage(pImage, MapPinWidth, MapPinHeight, null);
 				m_completedPic[i].SetPath(pItem.m_pinPosition.m_x + MapPinXOffset, pItem.m_pinPosition.m_y + MapPinYOffset, (int)GPath.Type.None);
 				m_completedPic[i].m_id = i;
@@ -2542,7 +2548,7 @@ namespace Game
 			}
 			else
 			{
-				if (e == GameObjectEventType.TouchBegin)
+				if (e == GameObjectEventType.AnimationComplete)
 				{
 					if (m_pPainter != null)
 					{
@@ -3353,7 +3359,7 @@ namespace Game
 				}
 				// Once the jigsaw is solved the pieces are no longer selectable, so they cannot be
 				// dragged out of place again.
-				flags = IsJigsawSolved() ? 0 : (int)GObject.Flags.Selectable;
+				flags = m_jigsaw && IsJigsawSolved() ? 0 : (int)GObject.Flags.Selectable;
 				// During the shrink animation (ShowCurrentPuzzle) every picture starts disabled.
 				// The engine reads the enabled flag set here before the timer fires.
 				m_completedPic[i].SetFlags((uint)(ShowCurrentPuzzle ? 0 : ((int)GObject.Flags.Enabled | flags)), ~0u);

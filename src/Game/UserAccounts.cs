@@ -328,7 +328,7 @@ namespace Game
             }
             return false;
         }
-        private void SetCurrentDisplayImageMessage(bool set)
+        public void SetCurrentDisplayImageMessage(bool set)
         {
             UserAccount pUser;
             if ((pUser = m_users.FindUser(m_pCurrentUserName)) != null)

@@ -54,17 +54,17 @@ namespace XamarinDocs.TouchEffect.Droid
             switch (motionEvent.ActionMasked)
             {
                 case MotionEventActions.Down:
-                    Invoke(MotionEventActions.Down, motionEvent);
+                    Invoke(TouchActionType.Pressed, motionEvent);
                     break;
                 case MotionEventActions.Move:
-                    Invoke(MotionEventActions.Move, motionEvent);
+                    Invoke(TouchActionType.Moved, motionEvent);
                     break;
                 case MotionEventActions.Up:
-                    Invoke(MotionEventActions.Up, motionEvent);
+                    Invoke(TouchActionType.Released, motionEvent);
                     break;
                 case MotionEventActions.Cancel:
                 default:
-                    Invoke(MotionEventActions.Cancel, motionEvent);
+                    Invoke(TouchActionType.Cancelled, motionEvent);
                     break;
             }
         }
@@ -72,17 +72,17 @@ namespace XamarinDocs.TouchEffect.Droid
         /// <summary>
         /// IsInContact is always true here, even for Up and Cancel.
         /// </summary>
-        private void Invoke(MotionEventActions touchActionType, MotionEvent motionEvent)
+        private void Invoke(TouchActionType touchActionType, MotionEvent motionEvent)
         {
-            // RawX and RawY are screen pixels, not relative to the view, and are divided by the
-            // element's Scale. For example, RawX 600 with Scale 2 gives x 300.
-            int x = (int)(motionEvent.RawX / formsView.Scale);
-            int y = (int)(motionEvent.RawY / formsView.Scale);
+            // GetX and GetY are pixels in the view; the view's units are pixels over the density.
+            float density = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.Resources.DisplayMetrics.Density;
+            int x = (int)(motionEvent.GetX(motionEvent.ActionIndex) / density);
+            int y = (int)(motionEvent.GetY(motionEvent.ActionIndex) / density);
 
             // Call the method
             touchEffect.OnTouchAction(formsView,
-                new TouchActionEventArgs(motionEvent.Handle.ToInt64(),
-                                         (TouchActionType)touchActionType,
+                new TouchActionEventArgs(motionEvent.GetPointerId(motionEvent.ActionIndex),
+                                         touchActionType,
                                          new Point(x, y),
                                          true));
         }
