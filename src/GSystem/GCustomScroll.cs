@@ -23,7 +23,7 @@ namespace GSystem
 
         private GCustomControl m_pCtl;
         GPoint m_oldOrg;
-        GPoint m_newOrg;
+        GPoint m_newOrg = new GPoint();
 
         GTimer m_pTimer;
         float m_scrollTime;
