@@ -875,7 +875,6 @@ namespace Game
 			string pUserName = m_choosePlayerPage.m_UserNameEdit.GetText();
 			if (InternalCreateUser(pUserName))
 			{
-				SetCurrentUser(pUserName);
 				m_userAccounts.Save();
 				m_iSelectedCardSetIndex = 0;
 				m_iInitialLoadingDone = false;

@@ -1,5 +1,6 @@
 // Stand-in for the parts of Xamarin.Android (Android.*, Java.Lang, AndroidX) that the game calls.
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace Java.Lang
@@ -191,56 +192,80 @@ namespace Android.Views
 
     public class MotionEvent : Java.Lang.Object
     {
-        readonly float[] m_x;
-        readonly float[] m_y;
-        readonly int[] m_ids;
+        static readonly Stack<MotionEvent> s_pool = new Stack<MotionEvent>();
 
-        // One pointer: (x, y) relative to the view, (rawX, rawY) on the screen.
-        public MotionEvent(MotionEventActions action, float x, float y, float rawX, float rawY)
-            : this(action, 0, new[] { 0 }, new[] { x }, new[] { y }, rawX, rawY)
+        float m_x;
+        float m_y;
+
+        MotionEvent()
         {
         }
 
-        public MotionEvent(MotionEventActions action, int actionIndex, int[] pointerIds, float[] x, float[] y, float rawX, float rawY)
+        public MotionEventActions ActionMasked { get; private set; }
+        public int ActionIndex => 0;
+        public float RawX { get; private set; }
+        public float RawY { get; private set; }
+        public int PointerCount => 1;
+
+        // One pointer (id 0): (x, y) in the view, (rawX, rawY) on the screen. As on Android, events
+        // come from a pool, so an event recycled before the next is obtained is the same object.
+        public static MotionEvent Obtain(MotionEventActions action, float x, float y, float rawX, float rawY)
         {
-            ActionMasked = action;
-            ActionIndex = actionIndex;
-            m_ids = pointerIds;
-            m_x = x;
-            m_y = y;
-            RawX = rawX;
-            RawY = rawY;
+            MotionEvent e;
+            lock (s_pool)
+            {
+                e = s_pool.Count > 0 ? s_pool.Pop() : new MotionEvent();
+            }
+            e.ActionMasked = action;
+            e.m_x = x;
+            e.m_y = y;
+            e.RawX = rawX;
+            e.RawY = rawY;
+            return e;
         }
 
-        public MotionEventActions ActionMasked { get; }
-        public int ActionIndex { get; }
-        public float RawX { get; }
-        public float RawY { get; }
-        public int PointerCount => m_ids.Length;
+        public void Recycle()
+        {
+            lock (s_pool)
+            {
+                s_pool.Push(this);
+            }
+        }
 
         public float GetX()
         {
-            return m_x[0];
+            return m_x;
         }
 
         public float GetY()
         {
-            return m_y[0];
+            return m_y;
         }
 
         public float GetX(int pointerIndex)
         {
-            return m_x[pointerIndex];
+            CheckPointer(pointerIndex);
+            return m_x;
         }
 
         public float GetY(int pointerIndex)
         {
-            return m_y[pointerIndex];
+            CheckPointer(pointerIndex);
+            return m_y;
         }
 
         public int GetPointerId(int pointerIndex)
         {
-            return m_ids[pointerIndex];
+            CheckPointer(pointerIndex);
+            return 0;
+        }
+
+        static void CheckPointer(int pointerIndex)
+        {
+            if (pointerIndex != 0)
+            {
+                throw new ArgumentOutOfRangeException(nameof(pointerIndex));
+            }
         }
     }
 

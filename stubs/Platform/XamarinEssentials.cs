@@ -7,7 +7,7 @@ namespace Xamarin.Essentials
     public static class FileSystem
     {
         // Settable by the device program.
-        public static string AppDataDirectory { get; set; } = Path.Combine(Path.GetTempPath(), "gapp-data");
+        public static string AppDataDirectory { get; set; } = Path.Combine(Path.GetTempPath(), "gapp-data", "files");
     }
 
     public static class Preferences

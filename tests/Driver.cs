@@ -1,0 +1,86 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    // Runs the program on the device stand-in as a player would: taps what a screen shows by its text.
+    public sealed class Driver : IDisposable
+    {
+        static readonly Regex s_line = new Regex("^\\s*(\\w+) (-?\\d+),(-?\\d+) (\\d+)x(\\d+)(?: \"(.*?)\")?(.*)$");
+
+        public Device.Host Host;
+        public readonly string Dir;
+
+        public Driver(string dir = null)
+        {
+            Dir = dir ?? Directory.CreateTempSubdirectory().FullName;
+            Start();
+        }
+
+        void Start()
+        {
+            Host = new Device.Host();
+            Host.Start(Dir);
+        }
+
+        public string Screen() => Host.Screen();
+
+        // The last view on screen (the topmost) whose text is the given one.
+        public (double X, double Y) Find(string text, string type = null)
+        {
+            var hit = Screen().Split('\n').Select(l => s_line.Match(l))
+                .LastOrDefault(m => m.Success && m.Groups[6].Value == text && (type == null || m.Groups[1].Value == type));
+            Assert.True(hit != null, "Not on screen: " + text + "\n" + Screen());
+            double n(int g) => double.Parse(hit.Groups[g].Value, CultureInfo.InvariantCulture);
+            return (n(2) + n(4) / 2, n(3) + n(5) / 2);
+        }
+
+        public void Tap(string text, string type = null)
+        {
+            var (x, y) = Find(text, type);
+            Tap(x, y);
+        }
+
+        public void Tap(double x, double y, int wait = 150)
+        {
+            Host.Tap(x, y);
+            Host.Wait(wait);
+        }
+
+        public void Drag(double x1, double y1, double x2, double y2)
+        {
+            Host.Drag(x1, y1, x2, y2);
+            Host.Wait(150);
+        }
+
+        // Types into the entry: taps it first, as a player does.
+        public void Type(string text, int entry = 0)
+        {
+            var line = Screen().Split('\n').Select(l => s_line.Match(l)).Where(m => m.Success && m.Groups[1].Value == "Entry").ElementAt(entry);
+            Tap(double.Parse(line.Groups[2].Value) + 10, double.Parse(line.Groups[3].Value) + 10);
+            Host.Type(text);
+            Host.Wait(50);
+        }
+
+        public bool Shows(string text) => Screen().Contains("\"" + text + "\"");
+
+        // Android stops the app: it is paused, then a new process starts it again on the same data.
+        public void Restart()
+        {
+            Host.Pause();
+            Host.Stop();
+            Start();
+        }
+
+        public void Dispose()
+        {
+            Host.Stop();
+        }
+    }
+}
