@@ -9,6 +9,7 @@ using GSystem;
 using Xamarin;
 using Xamarin.Forms;
 using SkiaSharp;
+using AmazonIapV2;
 using Xamarin.Essentials;
 
 namespace Game

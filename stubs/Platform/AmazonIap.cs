@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+// Namespace of the component's own wrapper, which the game imports.
 namespace AmazonIapV2
 {
     internal class Placeholder
