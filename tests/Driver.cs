@@ -25,6 +25,8 @@ namespace Tests
 
         void Start()
         {
+            // The vendor's server stand-in, which the game reaches through HTTP_PROXY.
+            _ = Server.VendorServer.Shared;
             Host = new Device.Host();
             Host.Start(Dir);
         }

@@ -134,7 +134,7 @@ namespace Plugin.InAppBilling
                 }
                 if (!PayPurchases)
                 {
-                    throw new InAppBillingPurchaseException(PurchaseError.UserCancelled);
+                    throw new InAppBillingPurchaseException(PurchaseError.PaymentNotAllowed);
                 }
                 lock (Owned)
                 {
