@@ -14,13 +14,14 @@ namespace Game
 		// The puzzle this step loads, a card-set <puzzle>; Game loads it once and sets the flag.
 		public GConfig m_pPuzzle;
 		public bool m_puzzleLoaded;
-		public string m_text = "";
-		public List<GPoint> m_pointers = new List<GPoint>();
-		public bool m_touch;
-		public bool m_deselect;
-		public bool m_hint;
-		public bool m_brush;
-		public bool m_hammer;
+		internal string m_text = "";
+		// Cells the pointers point at.
+		internal List<GPoint> m_targets = new List<GPoint>();
+		internal bool m_touch;
+		internal bool m_deselect;
+		internal bool m_hint;
+		internal bool m_brush;
+		internal bool m_hammer;
 		private GriddlerPuzzle m_filter = new GriddlerPuzzle();
 		private List<Trigger> m_triggers = new List<Trigger>();
 
@@ -53,7 +54,7 @@ namespace Game
 				{
 					if (pPointer.GetPoint(null, out GPoint pt) == GResult.Ok)
 					{
-						m_pointers.Add(pt);
+						m_targets.Add(pt);
 					}
 				} while (pPointer.NextSection() == GResult.Ok);
 			}
@@ -134,8 +135,8 @@ namespace Game
 
 	/// <summary>
 	/// Runs the tutorial script (tutorial.xml): steps through its commands in file order, puts the
-	/// current command's text and pointers on the puzzle canvas, shows the attached buttons the
-	/// command waits for and says which play controls are enabled. With no command left the
+	/// current command's text and pointers on the puzzle canvas, shows the attached button when the
+	/// command waits for it and says which play controls are enabled. With no command left the
 	/// tutorial is over.
 	/// </summary>
 	public class TutorialScriptEngine
@@ -143,24 +144,27 @@ namespace Game
 		// Game-engine id of the text; the pointers use the ids after it.
 		private const int TextId = 3000000;
 
-		// True while no tutorial runs; Activate clears it, Reset and the end of the script set it.
+		// True while no tutorial runs (Game's Exit reads it); Activate clears it, Reset and the end
+		// of the script set it.
 		public bool inactive = true;
 		private List<TutorialCommand> m_commands = new List<TutorialCommand>();
 		private int m_current;
 		private GRect m_gridRect;
-		private List<GButton> m_buttons = new List<GButton>();
+		private GButton m_button;
 		private int m_density = 160;
-		private string m_font = "Arial";
 		private int m_fontSize = 18;
 		private string m_pointerImage;
 		private GameText m_text;
 		private List<GameSprite> m_pointers = new List<GameSprite>();
 		// Handed back for a trigger left over from a tutorial that was quit.
 		private TutorialCommand m_idle = new TutorialCommand();
+		// Whether a command was performed since the last Reset; triggers before that are left over.
+		private bool m_performed;
 
 		/// <summary>
-		/// Reads the script: &lt;font&gt;, &lt;fontSize&gt; (dp) and &lt;pointerImage&gt;, then the
-		/// &lt;command&gt; sections. A script that cannot be read has no commands.
+		/// Reads the script: &lt;fontSize&gt; (dp), &lt;pointerImage&gt;, then the
+		/// &lt;command&gt; sections. A script that cannot be read has no commands. The screen size
+		/// and isTablet are not needed: a phone skin can hold its own tutorial.xml.
 		/// </summary>
 		public void LoadCommands(string pPath, int density, GSize screen, bool isTablet)
 		{
@@ -171,7 +175,6 @@ namespace Game
 			{
 				return;
 			}
-			pConfig.GetString("font", out m_font, "Arial");
 			pConfig.GetInt("fontSize", out m_fontSize, 18);
 			pConfig.GetString("pointerImage", out m_pointerImage);
 			if (pConfig.GetSection("command", out GConfig pCommand, null, false) == GResult.Ok)
@@ -190,6 +193,7 @@ namespace Game
 		{
 			m_current = 0;
 			inactive = true;
+			m_performed = false;
 			foreach (TutorialCommand pCommand in m_commands)
 			{
 				pCommand.m_puzzleLoaded = pCommand.m_pPuzzle == null;
@@ -226,18 +230,20 @@ namespace Game
 				return null;
 			}
 			Show(pCommand, pEngine, rect, pPainter);
+			m_performed = true;
 			return pCommand;
 		}
 
 		/// <summary>
 		/// A trigger of the current command moves the script on to the next command, which is
-		/// performed and returned (null at the end). Any other trigger is left over from a quit
-		/// tutorial: the engine stays inactive and an empty command is returned.
+		/// performed and returned (null at the end). Any other trigger (or one before the first
+		/// command was performed) is left over from a quit tutorial: the engine goes inactive and
+		/// an empty command is returned, which clears Game's trigger list.
 		/// </summary>
 		internal TutorialCommand HandleTrigger(Trigger pTrigger, GameEngine pEngine, GRect rect, GriddlerPuzzlePainter pPainter)
 		{
 			TutorialCommand pCommand = GetCurrentCommand();
-			if (pCommand == null || !pCommand.HasTrigger(pTrigger))
+			if (pCommand == null || !m_performed || !pCommand.HasTrigger(pTrigger))
 			{
 				inactive = true;
 				return m_idle;
@@ -252,15 +258,21 @@ namespace Game
 		}
 
 		/// <summary>
-		/// An attached button is shown only while the current command waits for a click on it.
+		/// Game attaches the OK button each time a play window opens; it is shown only while the
+		/// current command waits for a click on it. A new play window also starts the script over,
+		/// not running, so a tutorial left with Back does not carry on in the next puzzle.
 		/// </summary>
 		public void AttachButton(GButton pButton, bool attach)
 		{
-			m_buttons.Remove(pButton);
-			if (attach && pButton != null)
+			if (attach)
 			{
-				m_buttons.Add(pButton);
+				m_button = pButton;
 			}
+			else if (m_button == pButton)
+			{
+				m_button = null;
+			}
+			Reset();
 		}
 
 		public bool IsTouchPuzzleEnabled()
@@ -311,7 +323,7 @@ namespace Game
 			{
 				m_text = new GameText(TextId);
 			}
-			m_text.SetFont(m_font, fontPx);
+			m_text.SetFont("Arial", fontPx);
 			m_text.SetAlignment(GTextFlags.WordWrap, width);
 			m_text.SetPosition(left, top);
 			m_text.SetText(pCommand.m_text);
@@ -321,7 +333,7 @@ namespace Game
 				pEngine.AddObject(m_text);
 			}
 
-			int count = m_pointerImage != null && grid != null ? pCommand.m_pointers.Count : 0;
+			int count = m_pointerImage != null && grid != null ? pCommand.m_targets.Count : 0;
 			while (m_pointers.Count < count)
 			{
 				m_pointers.Add(new GameSprite(TextId + 1 + m_pointers.Count));
@@ -332,7 +344,7 @@ namespace Game
 				pSprite.Enable(i < count);
 				if (i < count)
 				{
-					GPoint target = pCommand.m_pointers[i];
+					GPoint target = pCommand.m_targets[i];
 					pSprite.SetImage(m_pointerImage, cell, cell);
 					pSprite.SetPath(grid.m_x + target.m_x * cell + cell / 2, grid.m_y + target.m_y * cell - cell / 2);
 					if (pEngine.FindObjectById(pSprite.m_id) == null)
@@ -342,14 +354,14 @@ namespace Game
 				}
 			}
 
-			foreach (GButton pButton in m_buttons)
+			if (m_button != null)
 			{
-				pButton.Show(pCommand.WaitsForButton(pButton.GetId()));
+				m_button.Show(pCommand.WaitsForButton(m_button.GetId()));
 			}
 		}
 
 		/// <summary>
-		/// Hides the text, the pointers and the attached buttons.
+		/// Hides the text, the pointers and the attached button.
 		/// </summary>
 		private void ShowNothing()
 		{
@@ -361,9 +373,9 @@ namespace Game
 			{
 				pSprite.Enable(false);
 			}
-			foreach (GButton pButton in m_buttons)
+			if (m_button != null)
 			{
-				pButton.Show(false);
+				m_button.Show(false);
 			}
 		}
 	}
