@@ -86,7 +86,8 @@ namespace Game
     }
 
     // Control, message, timer and event ids of the game; a control id is the number of the page
-    // Id enum member of the same name.
+    // Id enum member of the same name, but for PlayBack and Exit: Exit's handler saves the puzzle
+    // and leaves the tutorial, so it is the puzzle's Back, and PlayBack is the painting's Exit.
     internal enum Ids
     {
         TutorialRun = (int)MessageId.RunTutorial,
@@ -102,7 +103,7 @@ namespace Game
         Options = (int)MainPage.Id.Options,
         ChoosePlayer = (int)MainPage.Id.ChoosePlayer,
         MyGames = (int)MainPage.Id.MyGames,
-        PlayBack = (int)PlayPage.Id.Back,
+        PlayBack = (int)PlayPage.Id.Exit,
         PlayPuzzle = (int)PlayPage.Id.Puzzle,
         Brush = (int)PlayPage.Id.Filled,
         Hammer = (int)PlayPage.Id.Empty,
@@ -115,7 +116,7 @@ namespace Game
         Restart = (int)PlayPage.Id.Restart,
         PrevPainting = (int)PlayPage.Id.PrevPainting,
         NextPainting = (int)PlayPage.Id.NextPainting,
-        Exit = (int)PlayPage.Id.Exit,
+        Exit = (int)PlayPage.Id.Back,
         OptionsTemp = (int)PlayPage.Id.Settings,
         PlayerListTable = (int)ChoosePlayerPage.Id.PlayerList,
         UserName = (int)ChoosePlayerPage.Id.UserNameEdit,
