@@ -72,6 +72,20 @@ namespace Tests
 
         public bool Shows(string text) => Screen().Contains("\"" + text + "\"");
 
+        // A picture of the screen, to read what is drawn on the canvases.
+        public SkiaSharp.SKBitmap Shot()
+        {
+            string path = Path.Combine(Dir, "shot.png");
+            Host.Shot(path);
+            return SkiaSharp.SKBitmap.Decode(path);
+        }
+
+        public SkiaSharp.SKColor Pixel(double x, double y)
+        {
+            using SkiaSharp.SKBitmap shot = Shot();
+            return shot.GetPixel((int)x, (int)y);
+        }
+
         // Android stops the app: it is paused, then a new process starts it again on the same data.
         public void Restart()
         {

@@ -1,5 +1,7 @@
-// Stand-in for Plugin.SimpleAudioPlayer: keeps the loaded bytes and the playing state, makes no sound.
+// Stand-in for Plugin.SimpleAudioPlayer: keeps the loaded bytes and the playing state, makes no sound;
+// the volume of each clip played is kept in Played.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 
 namespace Plugin.SimpleAudioPlayer
@@ -16,6 +18,8 @@ namespace Plugin.SimpleAudioPlayer
 
     public static class CrossSimpleAudioPlayer
     {
+        public static readonly ConcurrentQueue<double> Played = new ConcurrentQueue<double>();
+
         public static ISimpleAudioPlayer CreateSimpleAudioPlayer()
         {
             return new SimpleAudioPlayerImplementation();
@@ -45,6 +49,10 @@ namespace Plugin.SimpleAudioPlayer
         public void Play()
         {
             IsPlaying = m_data != null && m_data.Length > 0;
+            if (IsPlaying)
+            {
+                CrossSimpleAudioPlayer.Played.Enqueue(Volume);
+            }
         }
 
         public void Stop()
