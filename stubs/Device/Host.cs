@@ -612,15 +612,14 @@ namespace Device
             {
                 return null;
             }
-            if (!(e is ListView))
+            // A list's rows too: a view in a row that takes touches (its button) gets them, the
+            // list the others.
+            foreach (VisualElement child in Children(e).Reverse())
             {
-                foreach (VisualElement child in Children(e).Reverse())
+                VisualElement target = FindTarget(child, bounds.Location, x, y);
+                if (target != null)
                 {
-                    VisualElement target = FindTarget(child, bounds.Location, x, y);
-                    if (target != null)
-                    {
-                        return target;
-                    }
+                    return target;
                 }
             }
             bool handles = m_touchViews.ContainsKey(e) || e is Button || e is Entry || e is ListView || e is Slider;
