@@ -40,6 +40,8 @@ namespace Server
         public int Port { get; private set; }
         // Print each request to stdout.
         public bool Echo { get; set; } = true;
+        // Milliseconds to wait after each KB of a reply (0: none).
+        public int SlowMs { get; set; }
 
         readonly List<string> m_log = new List<string>();
         TcpListener m_listener;
@@ -289,7 +291,12 @@ namespace Server
                         "HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
                         reply.Status, reason, reply.Type, reply.Body.Length));
                     stream.Write(header, 0, header.Length);
-                    stream.Write(reply.Body, 0, reply.Body.Length);
+                    // A test may slow the reply down (SlowMs per KB) to watch a download's progress.
+                    for (int at = 0, slow = SlowMs; at < reply.Body.Length; at += 1024, Thread.Sleep(slow))
+                    {
+                        stream.Write(reply.Body, at, Math.Min(1024, reply.Body.Length - at));
+                        stream.Flush();
+                    }
                     stream.Flush();
                     client.Client.Shutdown(SocketShutdown.Send);
                 }
