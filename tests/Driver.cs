@@ -72,6 +72,15 @@ namespace Tests
 
         public bool Shows(string text) => Screen().Contains("\"" + text + "\"");
 
+        // The colour of a pixel on the screen, from a shot.
+        public SkiaSharp.SKColor Pixel(int x, int y)
+        {
+            string path = Path.Combine(Dir, "shot.png");
+            Host.Shot(path);
+            using SkiaSharp.SKBitmap bitmap = SkiaSharp.SKBitmap.Decode(path);
+            return bitmap.GetPixel(x, y);
+        }
+
         // Android stops the app: it is paused, then a new process starts it again on the same data.
         public void Restart()
         {
