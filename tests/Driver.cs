@@ -80,6 +80,7 @@ namespace Tests
             return SkiaSharp.SKBitmap.Decode(path);
         }
 
+        // The colour of a pixel on the screen, from a shot.
         public SkiaSharp.SKColor Pixel(double x, double y)
         {
             using SkiaSharp.SKBitmap shot = Shot();
