@@ -72,6 +72,16 @@ namespace Tests
 
         public bool Shows(string text) => Screen().Contains("\"" + text + "\"");
 
+        // Lets the app run until the text shows, for at most ten seconds.
+        public bool WaitFor(string text)
+        {
+            for (int i = 0; i < 100 && !Shows(text); i++)
+            {
+                Host.Wait(100);
+            }
+            return Shows(text);
+        }
+
         // A picture of the screen, to read what is drawn on the canvases.
         public SkiaSharp.SKBitmap Shot()
         {

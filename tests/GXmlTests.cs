@@ -10,7 +10,7 @@ namespace Tests
         [Fact]
         public void EntitiesReadBackAsTheCharactersTheyStandFor()
         {
-            Xamarin.Essentials.FileSystem.AppDataDirectory = Directory.CreateTempSubdirectory().FullName;
+            Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(Directory.CreateTempSubdirectory().FullName, "files");
             string value = "O'Neil & \"Tom\" <x> &#65;";
             GXml xml = new GXml();
             xml.GetRoot(out GXmlNode root);

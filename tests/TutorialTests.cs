@@ -14,9 +14,16 @@ namespace Tests
             return d;
         }
 
+        // Marks a cell that is still covered: the hint may have uncovered it already, and a mark
+        // after the last right cell would clear the solved animation before it reports.
         static void Cell(Driver d, int column, int row, string mark)
         {
-            d.Tap(254 + 94 * (column - 1), 120 + 94 * (row - 1));
+            int x = 254 + 94 * (column - 1), y = 120 + 94 * (row - 1);
+            if (d.Pixel(x, y).Red < 60)
+            {
+                return;
+            }
+            d.Tap(x, y);
             d.Tap(mark);
             d.Host.Wait(1200);
         }
@@ -49,9 +56,9 @@ namespace Tests
             Cell(d, 3, 4, "Filled");
             Cell(d, 4, 4, "Filled");
             Cell(d, 3, 5, "Filled");
-            d.Host.Wait(3000);
+            Assert.True(d.WaitFor("OK"));
             d.Tap("OK");
-            Assert.True(d.Shows("Choose a puzzle size"));
+            Assert.True(d.WaitFor("Choose a puzzle size"));
         }
 
         [Fact]
