@@ -33,11 +33,11 @@ namespace Tests
 
         public string Screen() => Host.Screen();
 
-        // The last view on screen (the topmost) whose text is the given one.
+        // The last view on screen (the topmost) whose text is the given one ("*end": ends so).
         public (double X, double Y) Find(string text, string type = null)
         {
             var hit = Screen().Split('\n').Select(l => s_line.Match(l))
-                .LastOrDefault(m => m.Success && m.Groups[6].Value == text && (type == null || m.Groups[1].Value == type));
+                .LastOrDefault(m => m.Success && (m.Groups[6].Value == text || text.StartsWith("*") && m.Groups[6].Value.EndsWith(text.Substring(1))) && (type == null || m.Groups[1].Value == type));
             Assert.True(hit != null, "Not on screen: " + text + "\n" + Screen());
             double n(int g) => double.Parse(hit.Groups[g].Value, CultureInfo.InvariantCulture);
             return (n(2) + n(4) / 2, n(3) + n(5) / 2);

@@ -24,7 +24,7 @@ namespace Tests
             string root = Directory.CreateTempSubdirectory().FullName;
             Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(root, "files");
             string catalog = Path.Combine(VendorServer.Shared.CatalogDir, "travel_islands");
-            GInAppProducts products = new GInAppProducts("google", "common", "flippix", null);
+            GInAppProducts products = new GInAppProducts("google", "common", "art", null);
             T call<T>(string name, params object[] args) => (T)typeof(GInAppProducts).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(products, args);
             void set(string name, object value) => typeof(GInAppProducts).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(products, value);
 

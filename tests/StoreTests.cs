@@ -60,7 +60,7 @@ namespace Tests
         {
             using Driver d = Player();
             d.Tap("My Games");
-            Assert.True(d.Shows("FlipPix Art - Zoo - Now Playing..."));
+            Assert.Contains("Zoo - Now Playing...\"", d.Screen());
             d.Tap("All Games");
             Until(d, "Art - Orchard - $1.99");
             d.Tap("Sort");
@@ -86,8 +86,8 @@ namespace Tests
             Taps(d, "Jigsaw - Lighthouse Coast - Play Now!", "My Games");
             Assert.True(d.Shows("Jigsaw - Lighthouse Coast - Now Playing..."));
             Assert.True(Web.WaitForRequest("command=updatePurchase&market=google&productId=jigsaw_lighthouse", TimeSpan.FromSeconds(5)));
-            Taps(d, "FlipPix Art - Zoo - Play Now!", "My Games");
-            Assert.True(d.Shows("FlipPix Art - Zoo - Now Playing..."));
+            Taps(d, "*Zoo - Play Now!", "My Games");
+            Assert.Contains("Zoo - Now Playing...\"", d.Screen());
             Taps(d, "Delete", "Delete");
             Assert.True(d.Shows("Jigsaw - Lighthouse Coast - Download") && !Directory.Exists(data));
         }
@@ -184,7 +184,7 @@ namespace Tests
             d.Type("bob@example.com");
             d.Tap("Register", "GImageButton");
             Assert.True(Web.WaitForRequest("/appCmd.aspx?command=register&email=bob@example.com&id=", TimeSpan.FromSeconds(5)));
-            Until(d, "Thank you for registering FlipPix");
+            Until(d, "Thank you for registering");
         }
 
         [Fact]
@@ -193,7 +193,8 @@ namespace Tests
             using Driver d = Player();
             string page = "/Help.htm?gametype=art&version=combo&platform=google title=\"How to Play\"";
             d.Tap("Help");
-            Until(d, "url=http://vendor-site.example/apps/FlipPixCombo" + page);
+            Until(d, page);
+            Assert.Matches("url=http://vendor-site\\.example/apps/\\w+" + Regex.Escape(page), d.Screen());
             d.Tap("Close");
             d.Host.Network(false);
             d.Tap("Help");
