@@ -72,15 +72,18 @@ namespace Tests
 
         public bool Shows(string text) => Screen().Contains("\"" + text + "\"");
 
-        // Lets the app run until the text shows, for at most ten seconds.
-        public bool WaitFor(string text)
+        // Lets the app run until the screen's text holds the fragment, for at most the given time.
+        public bool WaitForText(string fragment, int milliseconds = 10000)
         {
-            for (int i = 0; i < 100 && !Shows(text); i++)
+            for (int i = 0; i < milliseconds / 50 && !Screen().Contains(fragment); i++)
             {
-                Host.Wait(100);
+                Host.Wait(50);
             }
-            return Shows(text);
+            return Screen().Contains(fragment);
         }
+
+        // Lets the app run until the text shows, for at most ten seconds.
+        public bool WaitFor(string text) => WaitForText("\"" + text + "\"");
 
         // A picture of the screen, to read what is drawn on the canvases.
         public SkiaSharp.SKBitmap Shot()

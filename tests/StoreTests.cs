@@ -24,9 +24,7 @@ namespace Tests
 
         static void Until(Driver d, string text)
         {
-            for (int i = 0; i < 100 && !d.Screen().Contains(text); i++)
-                d.Host.Wait(50);
-            Assert.Contains(text, d.Screen());
+            Assert.True(d.WaitForText(text, 5000), "Not on screen: " + text + "\n" + d.Screen());
         }
 
         // Also undoes what a failed test may have left: a paid store, a slow server, no network.
