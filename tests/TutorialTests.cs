@@ -14,20 +14,6 @@ namespace Tests
             return d;
         }
 
-        // Marks a cell that is still covered: the hint may have uncovered it already, and a mark
-        // after the last right cell would clear the solved animation before it reports.
-        static void Cell(Driver d, int column, int row, string mark)
-        {
-            int x = 254 + 94 * (column - 1), y = 120 + 94 * (row - 1);
-            if (d.Pixel(x, y).Red < 60)
-            {
-                return;
-            }
-            d.Tap(x, y);
-            d.Tap(mark);
-            d.Host.Wait(1200);
-        }
-
         [Fact]
         public void EveryStepRunsByDoingWhatItAsks()
         {
@@ -50,12 +36,14 @@ namespace Tests
             Assert.Contains("\"Empty\" disabled", d.Screen());
             d.Tap("Hint");
             d.Host.Wait(1200);
-            Cell(d, 2, 1, "Filled");
-            Cell(d, 4, 1, "Filled");
-            Cell(d, 2, 4, "Filled");
-            Cell(d, 3, 4, "Filled");
-            Cell(d, 4, 4, "Filled");
-            Cell(d, 3, 5, "Filled");
+            // The cells still to fill, selected together and marked once: a mark after the last right
+            // cell would clear the solved animation before it reports, and the hint may have
+            // uncovered some of them already.
+            foreach ((int column, int row) in new[] { (2, 1), (4, 1), (2, 4), (3, 4), (4, 4), (3, 5) })
+            {
+                d.Tap(254 + 94 * (column - 1), 120 + 94 * (row - 1));
+            }
+            d.Tap("Filled");
             Assert.True(d.WaitFor("OK"));
             d.Tap("OK");
             Assert.True(d.WaitFor("Choose a puzzle size"));
