@@ -30,7 +30,12 @@ namespace Tests
             d.Tap("Filled");
             d.Host.Wait(1200);
             Assert.Contains("\"Filled\" disabled", d.Screen());
+            // Two of column 1's three empty cells keep the step; the third moves it on.
             d.Drag(254, 402, 254, 496);
+            d.Tap("Empty");
+            d.Host.Wait(1200);
+            Assert.DoesNotContain("\"Empty\" disabled", d.Screen());
+            d.Tap(254, 120);
             d.Tap("Empty");
             d.Host.Wait(1200);
             Assert.Contains("\"Empty\" disabled", d.Screen());

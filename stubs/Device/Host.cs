@@ -89,6 +89,7 @@ namespace Device
             Gesture(new[] { (x, y), (x, y) });
         }
 
+        // Down at the start, Moves up to the end point, and the Up there.
         public void Drag(double x1, double y1, double x2, double y2)
         {
             const int steps = 10;
@@ -97,6 +98,7 @@ namespace Device
             {
                 points.Add((x1 + (x2 - x1) * i / steps, y1 + (y2 - y1) * i / steps));
             }
+            points.Add((x2, y2));
             Gesture(points);
         }
 
