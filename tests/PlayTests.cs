@@ -66,6 +66,9 @@ namespace Tests
             d.Tap(300, 200);
             Assert.True(d.Shows("Hints: 0/1"));
             d.Tap("Back");
+            d.Tap("Exit");
+            Assert.True(d.Shows("Griddler Paintings"));
+            d.Tap("Play");
             d.Tap("Next");
             Shows(d, Harbor, (500, 350));
             Shows(d, Marker, (740, 200));
@@ -118,6 +121,8 @@ namespace Tests
             Mark(d, 4, 1, 4, 5);
             Assert.True(d.Shows("Mistakes: 4/3"));
             Shows(d, GameOver, (382, 300));
+            d.Tap(382, 300);
+            Shows(d, Covered, Cell(2, 2));
             Mark(d, 5, 2, 5, 2);
             Shows(d, Covered, Cell(5, 2));
             d.Tap("Restart");

@@ -159,7 +159,7 @@ namespace Tests
             d.Tap("Back");
             d.Tap(740, 460);
             Assert.False(d.Shows("Puzzle Solved"));
-            Taps(d, "Back", "Prev", "Play");
+            Taps(d, "Back", "Exit");
             Assert.Equal("yellow", Pin(d));
             d.Tap(311, 392);
             d.Tap(280, 260);

@@ -633,7 +633,7 @@ namespace GSystem
 
             string request;
 
-            request = String.Format("{0}/iap/iapcmd.aspx?command=getProducts&market={1}&test={2}&type={3}", m_pBaseUrl, m_pMarket, test, m_pType);
+            request = String.Format("{0}/iap/iapcmd.aspx?command=getProducts&market=%{1}%&test={2}&type={3}", m_pBaseUrl, m_pMarket, test, m_pType);
 
             result = SendRequest(InAppConnection.Product, (int)InAppDownloadId.Products, request, null);
 

@@ -360,7 +360,7 @@ namespace Game
 			m_engine.Lock();
 			ClearEngine();
 
-			m_gameOver.SetFlags((uint)GObject.Flags.Enabled, ~0u);
+			m_gameOver.SetFlags((uint)GObject.Flags.Selectable, ~0u);
 
 			m_gameOver.Enable(true);
 			// The game-over image is 563x249 design units, scaled by the control width. Its centre

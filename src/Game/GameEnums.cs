@@ -86,8 +86,9 @@ namespace Game
     }
 
     // Control, message, timer and event ids of the game; a control id is the number of the page
-    // Id enum member of the same name, but for PlayBack and Exit: Exit's handler saves the puzzle
-    // and leaves the tutorial, so it is the puzzle's Back, and PlayBack is the painting's Exit.
+    // Id enum member of the same name, but for Exit and OptionsBack: Exit's handler saves the puzzle
+    // and leaves the tutorial, so it is the puzzle's Back, and OptionsBack (to the Map in a map set,
+    // else Main) is the painting's Exit. No control carries PlayBack.
     internal enum Ids
     {
         TutorialRun = (int)MessageId.RunTutorial,
@@ -103,7 +104,7 @@ namespace Game
         Options = (int)MainPage.Id.Options,
         ChoosePlayer = (int)MainPage.Id.ChoosePlayer,
         MyGames = (int)MainPage.Id.MyGames,
-        PlayBack = (int)PlayPage.Id.Exit,
+        PlayBack = 901,
         PlayPuzzle = (int)PlayPage.Id.Puzzle,
         Brush = (int)PlayPage.Id.Filled,
         Hammer = (int)PlayPage.Id.Empty,
@@ -126,7 +127,7 @@ namespace Game
         RegisterBack = (int)RegisterPage.Id.Back,
         RegisterProcess = (int)RegisterPage.Id.Register,
         OptionsDone = (int)OptionsPage.Id.Back,
-        OptionsBack = 901,
+        OptionsBack = (int)PlayPage.Id.Exit,
         OptionsRestart = (int)OptionsPage.Id.Tutorial,
         SoundSlider = (int)OptionsPage.Id.Sound,
         IgnoreErrors = (int)OptionsPage.Id.IgnoreErrors,
