@@ -88,6 +88,19 @@ namespace Tests
             Assert.Contains("Zoo - Now Playing...\"", d.Screen());
             Taps(d, "Delete", "Delete");
             Assert.True(d.Shows("Jigsaw - Lighthouse Coast - Download") && !Directory.Exists(data));
+
+            // A product for a newer version, and the two link rows.
+            Taps(d, "All Games", "Art - Meadow - FREE");
+            Assert.True(d.Shows("Update Required"));
+            d.Tap("OK");
+            TextWriter console = Console.Out;
+            using StringWriter opened = new StringWriter();
+            Console.SetOut(opened);
+            d.Tap("The Other Version");
+            Console.SetOut(console);
+            Assert.StartsWith("OpenUri: https://play.google.com/store/apps/details?id=", opened.ToString());
+            d.Tap("More Games");
+            Until(d, "title=\"More Games\"");
         }
 
         [Fact]
@@ -168,6 +181,13 @@ namespace Tests
             Solve(d);
             Taps(d, "Prev", "Play");
             Assert.Equal("green", Pin(d));
+            // The set goes up to 25x25; choosing it on the tablet layout offers the phone layout.
+            Taps(d, "Settings", "25x25");
+            Assert.True(d.Shows("Tip"));
+            Taps(d, "Yes", "Done", "Yes");
+            d.Tap(311, 392);
+            d.Tap(280, 260);
+            Assert.True(d.Shows("Fill") && d.Shows("0/5"));
         }
 
         [Fact]
