@@ -6,7 +6,7 @@ namespace Tests
 {
     public class GXmlTests
     {
-        // A value with every character the writer turns into an entity reads back as it was.
+        // A value with every character the writer turns into an entity reads back as it was, as text and as an attribute.
         [Fact]
         public void EntitiesReadBackAsTheCharactersTheyStandFor()
         {
@@ -15,6 +15,7 @@ namespace Tests
             GXml xml = new GXml();
             xml.GetRoot(out GXmlNode root);
             root.AddTag("Name", value);
+            root.SetAttribute("Who", value);
             Assert.Equal(GResult.Ok, xml.SaveToFile("%data%/entities.xml"));
 
             GXml read = new GXml();
@@ -22,6 +23,19 @@ namespace Tests
             read.GetRoot(out GXmlNode readRoot);
             readRoot.GetTagString("Name", out string name);
             Assert.Equal(value, name);
+            readRoot.GetAttribute("Who", out string who);
+            Assert.Equal(value, who);
+        }
+
+        // A DOCTYPE and a comment are skipped, and what follows them is read.
+        [Fact]
+        public void DoctypeAndCommentsAreSkipped()
+        {
+            GXml xml = new GXml();
+            Assert.Equal(GResult.Ok, xml.LoadFromStream(new GStream("<!DOCTYPE Root><Root><!-- the player --><Name>Ann</Name></Root>")));
+            xml.GetRoot(out GXmlNode root);
+            root.GetTagString("Name", out string name);
+            Assert.Equal("Ann", name);
         }
     }
 }

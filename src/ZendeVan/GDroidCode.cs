@@ -68,7 +68,7 @@ namespace GSystem
                     // Attributes whose value is null are left out of the output entirely.
                     if (attr.m_pValue != null)
                     {
-                        if ((res = pFile.WriteString($" {attr.m_pTag}=\"{attr.m_pValue}\"")) != GResult.Ok)
+                        if ((res = pFile.WriteString($" {attr.m_pTag}=\"")) != GResult.Ok || (res = WriteValue(pFile, attr.m_pValue)) != GResult.Ok || (res = pFile.PutChar('"')) != GResult.Ok)
                             return res;
                     }
                 }
@@ -76,8 +76,7 @@ namespace GSystem
             return pFile.PutChar('>');
         }
         /// <summary>
-        /// Escapes the five XML special characters in element text. Attribute values go through
-        /// WriteTag and are written as stored.
+        /// Escapes the five XML special characters in element text and attribute values.
         /// </summary>
         GResult WriteValue(GStream pFile, string pValue)
         {
@@ -401,9 +400,8 @@ namespace GSystem
                         pXml.LogError(string.Format("Invalid character {0}", (char)ch));
                         return res;
                     }
-                    // Declarations and comments are skipped. The skip ends at the first '>' that
-                    // directly follows the same character that came after '<'; for example "<?xml
-                    // ...?>" ends at "?>".
+                    // Declarations and comments are skipped. "<?xml ...?>" ends at "?>", a comment
+                    // "<!-- ... -->" at "->" and any other "<!...>", such as DOCTYPE, at the first '>'.
                     if (ch == '!' || ch == '?')
                     {
                         int lastCh = -1;
@@ -411,7 +409,9 @@ namespace GSystem
 
                         while ((res = pXml.GetChar(out ch)) == GResult.Ok)
                         {
-                            if (lastCh == lastCh2 && ch == '>')
+                            if (lastCh == -1 && lastCh2 == '!')
+                                lastCh2 = ch == '-' ? '-' : -1;
+                            if ((lastCh == lastCh2 || lastCh2 == -1) && ch == '>')
                                 break;
                             lastCh = ch;
                         }
@@ -959,13 +959,12 @@ namespace PrireTor.Droid
     {
         public global::Android.Views.View root;
         /// <summary>
-        /// The content view is looked up once and cached, so later clicks use the view of the
-        /// activity that was current on the first call.
+        /// The content view is looked up on each click, so the click plays on the activity that is
+        /// current now.
         /// </summary>
         public void KeyboardClick()
         {
-            if (root == null)
-                root = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.FindViewById(global::Android.Resource.Id.Content);
+            root = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.FindViewById(global::Android.Resource.Id.Content);
             root.PlaySoundEffect(SoundEffects.Click);
         }
 

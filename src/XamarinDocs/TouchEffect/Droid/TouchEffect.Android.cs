@@ -42,6 +42,8 @@ namespace XamarinDocs.TouchEffect.Droid
 
         protected override void OnDetached()
         {
+            if (view != null)
+                view.Touch -= OnTouch;
         }
 
         private void OnTouch(object sender, System.EventArgs args)  // Method that runs for Android touch events
