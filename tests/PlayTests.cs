@@ -138,6 +138,21 @@ namespace Tests
             Shows(d, Marker, (740, 200));
         }
 
+        // A quick stroke whose only move lands three cells on still marks from its first cell.
+        [Fact]
+        public void AStrokeWithOneFarMoveMarksAllItsCells()
+        {
+            using Driver d = Start();
+            d.Tap("5x5");
+            d.Tap(300, 200);
+            typeof(Device.Host).GetMethod("Gesture", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(d.Host, new object[] { new[] { Cell(2, 1), Cell(2, 4), Cell(2, 4) } });
+            d.Tap("Filled");
+            d.Host.Wait(1500);
+            Shows(d, Painted, Cell(2, 1));
+            Shows(d, Painted, Cell(2, 4));
+        }
+
         [Fact]
         public void EachOptionChangesTheNextPuzzleAndStaysWithThePlayer()
         {

@@ -133,6 +133,21 @@ namespace Tests
             Assert.Contains(">4,0,1,2,3<", File.ReadAllText(state));
         }
 
+        // A set file that fails to open leaves the last set's saved jigsaw order as it was.
+        [Fact]
+        public void ASetThatFailsToOpenKeepsTheLastSetsJigsawOrder()
+        {
+            Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(Directory.CreateTempSubdirectory().FullName, "files");
+            GSystem.GSystem.GetAbsolutePath("%data%/Lighthouse_5.xml", out string file, true);
+            File.Copy(Path.Combine(Web.CatalogDir, "jigsaw_lighthouse/Puzzles/Lighthouse/Lighthouse_5.xml"), file);
+            object set = Activator.CreateInstance(typeof(Game.Game).Assembly.GetType("Game.GriddlerCardSet"), true);
+            Game.Game.m_jigsaw = true;
+            foreach (string name in new[] { "Lighthouse_5.xml", "Missing_5.xml" })
+                set.GetType().GetMethod("Load").Invoke(set, new object[] { "%data%/" + name, "SIG", null });
+            Game.Game.m_jigsaw = false;
+            Assert.Contains(">4,", File.ReadAllText(Directory.GetFiles(Path.GetDirectoryName(file), "SIG_*").Single()));
+        }
+
         // The Harbour pin: plain red, yellow or green.
         static string Pin(Driver d)
         {

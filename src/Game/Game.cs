@@ -2669,7 +2669,7 @@ namespace Game
 					SetPaintMode(PaintMode.Normal);
 					break;
 				case PaintMode.Hammer:
-					SetPaintMode(PaintMode.Hammer);
+					SetPaintMode(PaintMode.Brush);
 					break;
 			}
 		}

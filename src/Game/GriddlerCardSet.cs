@@ -283,9 +283,9 @@ namespace Game
                 m_pFileName = cardFileName;
             }
 
-            // This runs even when the set file failed to open. In that case the puzzle count is 0
-            // and an empty order is produced.
-            if (Game.m_jigsaw)
+            // Only a set file that opened has its order loaded; after a failed open m_id still
+            // names the previous set, whose saved order must stay as it is.
+            if (Game.m_jigsaw && pConfig != null)
             {
                 LoadCurrentState(userSignature, m_id, currentVersion);
                 bool save = RandomizePainting();

@@ -94,8 +94,8 @@ namespace Game
       m_ptSize = 0;
       m_pNormalFont = null;
       m_maxTileWidth = 64;
-      m_pHorzSep = null;
-      m_pVertSep = null;
+      ReleaseImage(ref m_pHorzSep);
+      ReleaseImage(ref m_pVertSep);
       m_showVertOverlay = false;
       m_showHorzOverlay = false;
       m_minTileWidth = 30;
@@ -274,7 +274,8 @@ namespace Game
       int height = m_pPuzzle.GetHeight();
       if (m_pRect != null)
       {
-        int i = (cy * width) + cx;
+        // The rectangles are stored with the padded stride of PaintTiles.
+        int i = (cy * m_blockCount * 5) + cx;
         pCellRect = m_pRect[i];
       }
       else
@@ -1357,12 +1358,12 @@ namespace Game
           int y2 = (m_startSelectedCell.m_y == y0) ? 1 : -1;
           // The line is sampled at 2d + 1 points so that every cell between the ends is hit. For
           // example, with d = 3, i from 0 to 6 gives offsets 0,0,1,1,2,2,3. Steps landing on the
-          // current cell are skipped.
+          // current cell are skipped, except the start cell at i = 0.
           for (int i = 0; i <= (2 * d); i++)
           {
             int xx = (x2 == 1) ? x0 + (((x1 - x0) * i) / (d * 2)) : x1 - (((x1 - x0) * i) / (d * 2));
             int yy = (y2 == 1) ? y0 + (((y1 - y0) * i) / (d * 2)) : y1 - (((y1 - y0) * i) / (d * 2));
-            if (m_currentSelectedCell.m_x != xx || m_currentSelectedCell.m_y != yy)
+            if (i == 0 || m_currentSelectedCell.m_x != xx || m_currentSelectedCell.m_y != yy)
             {
               if (m_pFilterPuzzle == null || m_pFilterPuzzle.IsTutorialEngaged(xx, yy))
               {
@@ -1420,7 +1421,7 @@ namespace Game
 
         // The right trigger scales GridWidth to a 1024-wide reference.
         pRightMouse= 30 + m_gridRect.m_x + (GridWidth * boundRect.m_width) / 1024;
-        pLeft = (m_showVertOverlay && m_oversizeY) ? m_gridRect.m_x : 30;
+        pLeft = (m_showHorzOverlay && m_oversizeX) ? m_gridRect.m_x : 30;
         int mouse_pos_x = (int)(pos.m_x - oldScrollPos.m_x);
         if (m_newScrollPos.m_x < pRight && mouse_pos_x > pRightMouse)
           pt.m_x = pRight;
@@ -1612,8 +1613,9 @@ namespace Game
       PaintTileSelection(pDC, m_x0, m_y0, m_tileWidth, m_tileSep, m_gridWidth, 0, m_blockCount);
 
       PaintClues(pCtl, pDC);
-      // Matches the Save in Draw0.
-      pDC.Restore();
+      // Matches the Save in Draw0, which a puzzle not yet loaded skips.
+      if (m_pPuzzle.IsLoaded())
+        pDC.Restore();
       return ClipOverlay(pCtl, pDC);
     } //Draw(...)
 

@@ -763,6 +763,8 @@ namespace Game
             switch ((MessageId)id)
             {
                 case MessageId.CancelDownload:
+                    // The overlay closes itself after this call.
+                    m_pDownloadOverlay = null;
                     CancelDownload();
                     break;
                 case MessageId.DeleteGame:

@@ -120,7 +120,7 @@ namespace Game
                             // Load and Save must use the same tag names, so keep this spelling
                             // matched with Save.
                             pChild.GetTagBool("TutoralRun", out tutorialRun);
-                            pChild.GetTagInt("Volume", out volume,0);
+                            pChild.GetTagInt("Volume", out volume, DefaultVolume);
                             pChild.GetTagBool("SizeChosen", out chosen);
                             pChild.GetTagBool("SizeSwitch", out sizeSwitch);
                             pChild.GetTagBool("NextMessage", out nextMessage);
