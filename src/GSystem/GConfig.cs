@@ -55,10 +55,8 @@ namespace GSystem
         {
             GResult res;
             m_pXml = new GXml();
-            // The return value of the stream load is ignored; success is judged only by whether a
-            // root node can be obtained.
-            m_pXml.LoadFromStream(pStream, null);
-            if ((res = m_pXml.GetRoot(out m_pRoot)) == GResult.Ok)
+            if ((res = m_pXml.LoadFromStream(pStream, null)) == GResult.Ok &&
+                (res = m_pXml.GetRoot(out m_pRoot)) == GResult.Ok)
             {
                 // The stream is kept only on success so that Save can truncate it and write the
                 // document back in place.
@@ -169,9 +167,7 @@ namespace GSystem
             {
                 res = pDest.m_pRoot.AddNode(m_pRoot, true);
             }
-            // This marks the source side dirty, not pDest, even though only pDest's document
-            // changes.
-            SetDirty();
+            pDest.SetDirty();
             return (res);
         }
         public GResult Save(string pPath = null, bool encrypt = false)
@@ -339,10 +335,10 @@ namespace GSystem
                 }
                 else
                 {
-                    // With ret false this object moves down into the section for good; the parent
-                    // chain and m_idx are not updated, so later sibling walks and deletes still
-                    // use the old index.
+                    // With ret false this object moves down into the section for good and takes
+                    // its index, so later sibling walks and deletes start from it.
                     m_pRoot = pNode;
+                    m_idx = idx;
                 }
                 return GResult.Ok;
             }
@@ -736,7 +732,7 @@ namespace GSystem
         {
             /* Write a double to a config file as a string */
 
-            return WriteString(pTag, string.Format("{0:#####}", value));
+            return WriteString(pTag, value.ToString());
         }
 
         private GResult WriteRect(string pTag, GRect rect, bool add = false)
@@ -826,9 +822,7 @@ namespace GSystem
                 {
                     if ((res = pNode.GetParent(out GXmlNode pParent)) == GResult.Ok)
                     {
-                        // The result of this delete is not checked; the method reports the result
-                        // of the GetParent call.
-                        pParent.DeleteNode(idx);
+                        res = pParent.DeleteNode(idx);
                     }
                 }
             }
@@ -841,6 +835,8 @@ namespace GSystem
                     res = pParent.DeleteNode(m_idx);
                 }
             }
+            if (res == GResult.Ok)
+                SetDirty();
             return res;
         }
 
