@@ -45,7 +45,7 @@ namespace GSystem
 
 		public GStream(string str)
 		{
-			m_stream = new MemoryStream(Encoding.ASCII.GetBytes(str));
+			m_stream = new MemoryStream(Encoding.UTF8.GetBytes(str));
 			m_read = new StreamReader(m_stream);
 		}
 
@@ -106,10 +106,11 @@ namespace GSystem
 
 		/// <summary>
 		/// For an encrypted write, nothing reaches the file until Close. The buffer is encoded and
-		/// written here, and write errors are swallowed. Skipping Close loses the data.
+		/// written here, and a write error is returned as Fail. Skipping Close loses the data.
 		/// </summary>
 		public GResult Close()
 		{
+			GResult res = GResult.Ok;
 			if (m_encrypt)
 			{
 				if (m_stream != null)
@@ -125,7 +126,7 @@ namespace GSystem
 						try
 						{
 							m_stream.Seek(0, SeekOrigin.Begin);
-							BinaryWriter w = new BinaryWriter(File.Open(m_pPath, FileMode.Create));
+							using BinaryWriter w = new BinaryWriter(File.Open(m_pPath, FileMode.Create));
 							int ch;
 							while ((ch = m_stream.ReadByte()) != -1)
 							{
@@ -136,6 +137,7 @@ namespace GSystem
 						}
 						catch (Exception)
 						{
+							res = GResult.Fail;
 						}
 						m_write.Close();
 						m_stream.Close();
@@ -163,7 +165,7 @@ namespace GSystem
 				m_stream.Dispose();
 				m_stream = null;
 			}
-			return GResult.Ok;
+			return res;
 		}
 
 		public GResult PutChar(int ch)
@@ -180,7 +182,8 @@ namespace GSystem
 		{
 			if (m_write != null)
 			{
-				m_write.Write(b);
+				m_write.Flush();
+				m_write.BaseStream.WriteByte(b);
 				return GResult.Ok;
 			}
 			return GResult.Fail;
@@ -227,7 +230,7 @@ namespace GSystem
 					// An encrypted file is decoded fully into memory before the reader is created.
 					if (m_encrypt)
 					{
-						BinaryReader r = new BinaryReader(File.Open(pPath, FileMode.Open));
+						using BinaryReader r = new BinaryReader(File.Open(pPath, FileMode.Open));
 						m_stream = new MemoryStream();
 
 						try
