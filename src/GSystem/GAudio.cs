@@ -36,10 +36,7 @@ namespace GSystem
             // Ok without a clip.
             if ((res = GStream.CreateStreamFromFile(pPath, "r", out GStream pStream)) == GResult.Ok)
             {
-                if (m_player.Load(pStream.GetStream()))
-                {
-                    res = GResult.Ok;
-                }
+                res = m_player.Load(pStream.GetStream()) ? GResult.Ok : GResult.Fail;
             }
             return (res);
         }

@@ -47,6 +47,9 @@ public class GSlider : GControl
 	public void SetRange(int min, int max)
 	{
 		// Slider clamps Value into the new range, which can raise ValueChanged and so SliderMoved.
+		// A minimum at or above the old maximum is only taken once the maximum is raised.
+		if (min >= m_slider.Maximum)
+			m_slider.Maximum = max;
 		m_slider.Minimum = min;
 		m_slider.Maximum = max;
 	}

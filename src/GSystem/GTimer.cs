@@ -37,7 +37,7 @@ namespace GSystem
 				// thread.
 				Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
 				{
-					m_pAdvise.Timeout(this, m_id);
+					m_pAdvise?.Timeout(this, m_id);
 				});
 			}
 		}

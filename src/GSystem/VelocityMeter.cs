@@ -50,7 +50,7 @@ namespace GSystem
                     if (dt > time)
                         break;
                 }
-                idx1 = (idx1 + 1) % m_samples.Length;
+                idx1 = (i + 1) % m_samples.Length;
                 if (idx1 != idx2)
                 {
                     dt = m_samples[idx2].m_time - m_samples[idx1].m_time;

@@ -31,10 +31,8 @@ namespace GSystem
                 pAttr = new XmlAttribute(pTag);
             }
             r = pAttr.SetValue(pValue);
-            if (r == GResult.Ok)
+            if (r == GResult.Ok && !Contains(pAttr))
             {
-                // Add runs for an existing attribute as well, so after an update the same object
-                // appears twice in the list.
                 this.Add(pAttr);
             }
             return r;
