@@ -60,6 +60,14 @@ namespace Tests
             Assert.Contains("rows=1", d.Screen());
         }
 
+        // A slider's range can be moved wholly above its old one.
+        [Fact]
+        public void SliderRangeCanStartAboveTheOldMaximum()
+        {
+            GSystem.GSlider slider = new GSystem.GSlider(1, new Xamarin.Forms.Slider(), null, null);
+            slider.SetRange(10, 20);
+        }
+
         [Fact]
         public void PlayersAndTheirSettingsSurviveARestart()
         {
