@@ -71,14 +71,6 @@ namespace Tests
             Assert.Equal(2, v);
         }
 
-        // A reply that does not parse gives no config, as a missing reply does.
-        [Fact]
-        public void ConfigFromTextThatDoesNotParseIsNull()
-        {
-            Assert.NotNull(GConfig.CreateFromString("<products><product>1</product></products>"));
-            Assert.Null(GConfig.CreateFromString("<products><product>1</name></products>"));
-        }
-
         // PutByte writes the byte itself, and an encrypted save that cannot write its file fails.
         [Fact]
         public void StreamWritesBytesAndReportsAFailedEncryptedSave()

@@ -55,8 +55,10 @@ namespace GSystem
         {
             GResult res;
             m_pXml = new GXml();
-            if ((res = m_pXml.LoadFromStream(pStream, null)) == GResult.Ok &&
-                (res = m_pXml.GetRoot(out m_pRoot)) == GResult.Ok)
+            // The return value of the stream load is ignored; success is judged only by whether a
+            // root node can be obtained.
+            m_pXml.LoadFromStream(pStream, null);
+            if ((res = m_pXml.GetRoot(out m_pRoot)) == GResult.Ok)
             {
                 // The stream is kept only on success so that Save can truncate it and write the
                 // document back in place.

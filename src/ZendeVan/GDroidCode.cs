@@ -926,8 +926,11 @@ namespace GSystem
             if ((res = GStream.CreateStreamFromFile(pPath, "w", out GStream pFile, encrypt)) == GResult.Ok)
             {
                 res = SaveToStream(pFile);
-                // Closed even when writing failed partway, leaving a partial file.
-                pFile.Close();
+                // Closed even when writing failed partway, leaving a partial file. An encrypted file
+                // is written only here, so a failed Close fails the save.
+                GResult closed = pFile.Close();
+                if (res == GResult.Ok)
+                    res = closed;
             }
             return res;
         }
