@@ -1,6 +1,9 @@
 using System.Linq;
+using GSystem;
 using Plugin.SimpleAudioPlayer;
 using SkiaSharp;
+using TouchTracking;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Tests
@@ -53,6 +56,48 @@ namespace Tests
                 for (int x = 140; x < 1024; x++)
                     ink += shot.GetPixel(x, y).Red < 90 ? 1 : 0;
             return ink;
+        }
+
+        // Counts the moves a custom canvas passes on to its owner.
+        class Moves : IGCustomControlAdvise
+        {
+            public int Count;
+            public void Paint(GCustomControl c, int id, GDC dc, GRectF r) { }
+            public void OnTouchEventBegin(GCustomControl c, int id, GTouchEvents e) { }
+            public void OnTouchEventMove(GCustomControl c, int id, GTouchEvents e) => Count++;
+            public void OnTouchEventEnd(GCustomControl c, int id, GTouchEvents e) { }
+            public void OnStartScroll(GCustomControl c, int id) { }
+            public void OnEndScroll(GCustomControl c, int id, int dx, int dy) { }
+            public void OnMultiTap(GCustomControl c, int id, GPointF p, int n) { }
+            public void OnLongPress(GCustomControl c, int id, GPointF p) { }
+        }
+
+        // The canvas: a second finger on a one-finger scroll passes its moves on, and an image
+        // drawn from a source rectangle shows only that part.
+        [Fact]
+        public void CanvasPassesSecondFingerMovesAndDrawsThePartOfAnImageAsked()
+        {
+            using Driver d = new Driver();
+            d.Host.Loop.Invoke(() =>
+            {
+                Grid grid = new Grid();
+                Moves moves = new Moves();
+                GCustomControl ctl = new GCustomControl(1, grid, new SkiaSharp.Views.Forms.SKCanvasView(), new GRect(), moves);
+                ctl.SetCanvasSize(2000, 2000);
+                TouchEffect touch = grid.Effects.OfType<TouchEffect>().Single();
+                touch.OnTouchAction(grid, new TouchActionEventArgs(1, TouchActionType.Pressed, new Point(10, 10), true));
+                touch.OnTouchAction(grid, new TouchActionEventArgs(2, TouchActionType.Pressed, new Point(50, 50), true));
+                touch.OnTouchAction(grid, new TouchActionEventArgs(2, TouchActionType.Moved, new Point(60, 60), true));
+                ctl.Dispose();
+                Assert.Equal(1, moves.Count);
+            });
+
+            using SKBitmap target = new SKBitmap(10, 10), image = new SKBitmap(2, 1);
+            using SKCanvas canvas = new SKCanvas(target);
+            image.SetPixel(0, 0, SKColors.Red);
+            image.SetPixel(1, 0, SKColors.Blue);
+            new GDC(canvas, null).DrawImage(new GRectF(0, 0, 10, 10), new GImage(image), 1.0, new GRect(1, 0, 1, 1));
+            Assert.Equal(SKColors.Blue, target.GetPixel(2, 5));
         }
 
         [Fact]

@@ -1,3 +1,7 @@
+using GSystem;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Tests
@@ -33,8 +37,38 @@ namespace Tests
         public void EmptyNameGetsTheGamesError()
         {
             using Driver d = new Driver();
+            var (x, y) = d.Find("Create");
+            d.Drag(x, y, x, y + 150); // slid off the button before lifting: no click
+            Assert.False(d.Shows("Please enter a player name."));
             d.Tap("Create");
             Assert.True(d.Shows("Please enter a player name."));
+        }
+
+        // The engine's views: a button's new text is drawn, a cell window is a cell, a label
+        // without an image takes none, and a new style keeps the button's element style.
+        [Fact]
+        public void EngineViewsKeepTheirParts()
+        {
+            using Driver d = new Driver();
+            d.Host.Loop.Invoke(() =>
+            {
+                GImageButton button = new GImageButton();
+                SKCanvasView view = (SKCanvasView)button.Children[0];
+                SKImageInfo info = new SKImageInfo(300, 70);
+                using (SKSurface surface = SKSurface.Create(info))
+                    view.PaintOn(surface, info);
+                button.Text = "Go";
+                Assert.True(view.IsSurfaceInvalid);
+
+                Assert.NotNull(GWindow.CreateWindow(GWindowType.TableCell, "PlayerItem").m_cell);
+                Assert.Equal(GResult.NoObject, new GLabel(1, new Label(), null, new GRect(), null).SetBgImageFromFile("button.png"));
+
+                GApplication.m_pApplication.GetStyle(GWindowType.TopLevel, out GStyle style);
+                GButton styled = new GButton(1, button, new GRect(), null, null);
+                styled.SetStyle(style, "sort");
+                styled.SetStyle(style, null);
+                Assert.Equal(144, button.Source.Width); // the sort image, not the default 300 wide
+            });
         }
 
         [Fact]

@@ -233,13 +233,13 @@ public class GButton : GControl
 			//Load bitmaps
 
 			//Clear bitmaps
-			m_pDefaultImage = m_pHighlightedImage = m_pDisabledImage = m_pSelectedImage = null;
+			DisposeBitmaps();
 
 			//Load defaults
-			m_pDefaultImage = GetStyleImage(pStyle, GWindow.szElementButton, pElementStyle, GWindow.szStateDefault);
-			m_pHighlightedImage = GetStyleImage(pStyle, GWindow.szElementButton, pElementStyle, GWindow.szStateHighlighted);
-			m_pDisabledImage = GetStyleImage(pStyle, GWindow.szElementButton, pElementStyle, GWindow.szStateDisabled);
-			m_pSelectedImage = GetStyleImage(pStyle, GWindow.szElementButton, pElementStyle, GWindow.szStateSelected);
+			m_pDefaultImage = GetStyleImage(pStyle, GWindow.szElementButton, m_pElementStyle, GWindow.szStateDefault);
+			m_pHighlightedImage = GetStyleImage(pStyle, GWindow.szElementButton, m_pElementStyle, GWindow.szStateHighlighted);
+			m_pDisabledImage = GetStyleImage(pStyle, GWindow.szElementButton, m_pElementStyle, GWindow.szStateDisabled);
+			m_pSelectedImage = GetStyleImage(pStyle, GWindow.szElementButton, m_pElementStyle, GWindow.szStateSelected);
 
 			// Shows the default image whatever the enabled or selected state until SetSelected
 			// runs again.

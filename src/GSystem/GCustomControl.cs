@@ -335,7 +335,7 @@ namespace GSystem
         {
             SKSize size = m_canvas.CanvasSize;
             Rectangle rchart = m_canvas.Bounds;
-            return new GRect((int)rchart.Top, (int)rchart.Left, (int)size.Width, (int)size.Height);
+            return new GRect((int)rchart.Left, (int)rchart.Top, (int)size.Width, (int)size.Height);
         }
 
     }

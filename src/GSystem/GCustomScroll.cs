@@ -288,7 +288,8 @@ namespace GSystem
                     m_meter.AddSample(m_canvasOrg, GSystem.GetTime());
                 }
             }
-            return false;
+            // A drag that was cancelled or never started consumed nothing.
+            return m_down == false && m_scrolling == 0;
         }
 
         public bool OnTouchEventEnd(GTouchEvents pEvents, IGCustomControlAdvise pAdvise)
@@ -336,6 +337,7 @@ namespace GSystem
                 float dt = GSystem.GetTime() - m_startTime;
                 if (dt >= m_scrollTime)
                 {
+                    m_canvasOrg = m_newOrg;
                     m_scrollTime = 0;
                     pTimer.Stop();
                 }

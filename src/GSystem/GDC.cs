@@ -39,6 +39,10 @@ namespace GSystem
         private SKBitmap m_bitmap;
         private SKPaint m_paint = new SKPaint();
         private GCustomControl m_pCtl;
+        /// <summary>
+        /// True for the off-screen form, whose canvas this context created and so disposes.
+        /// </summary>
+        private bool m_ownCanvas;
 
         public GDC(SKCanvas canvas, GCustomControl pCtl)
         {
@@ -55,6 +59,7 @@ namespace GSystem
         {
             m_canvas = canvas;
             m_bitmap = bitmap;
+            m_ownCanvas = true;
         }
 
         public GCustomControl GetControl()
@@ -63,7 +68,12 @@ namespace GSystem
         }
         public void Dispose()
         {
-            // The canvas is not disposed here, only the bitmap and the control reference.
+            // Only a canvas this context created is disposed; an on-screen canvas stays its owner's.
+            if (m_ownCanvas)
+            {
+                m_canvas.Dispose();
+                m_ownCanvas = false;
+            }
             if (m_bitmap != null)
             {
                 m_bitmap.Dispose();
@@ -152,7 +162,7 @@ namespace GSystem
         public GResult FillRect(GRectF rect, GColor color)
         {
             /* Paint a rectangle with a color */
-            SKPaint paint = new SKPaint();
+            using SKPaint paint = new SKPaint();
             paint.Style = SKPaintStyle.Fill;
             paint.Color = ConvertColor(color);
             // SKCanvas.DrawRect with four floats takes x, y, width and height, so the GRectF
@@ -164,7 +174,7 @@ namespace GSystem
         public GResult DrawRect(GRectF rect, GColor color)
         {
             /* Draw a rectangle outline with a color */
-            SKPaint paint = m_paint.Clone();
+            using SKPaint paint = m_paint.Clone();
             paint.Style = SKPaintStyle.Stroke;
             paint.Color = ConvertColor(color);
             m_canvas.DrawRect((float)rect.m_x, (float)rect.m_y, (float)rect.m_width, (float)rect.m_height, paint);
@@ -173,17 +183,19 @@ namespace GSystem
 
         public GResult DrawImage(GRectF rect, GImage pImage, double alpha = 1.0, GRect pSrcRect = null, int flags = 0)
         {
+            // Without a source rectangle the whole image is drawn.
+            SKRect src = pSrcRect != null ? pSrcRect.ToSKRect() : new SKRect(0, 0, pImage.m_bitmap.Width, pImage.m_bitmap.Height);
             // With a paint, SkiaSharp uses the paint's alpha to fade the bitmap, so only the alpha
             // byte of this black color matters; for example 0.5 gives 127.
             if (alpha != 1.0)
             {
                 SKColor color = new SKColor(0, 0, 0, (byte)(255 * alpha));
-                SKPaint paint = new SKPaint();
+                using SKPaint paint = new SKPaint();
                 paint.Color = color;
-                m_canvas.DrawBitmap(pImage.m_bitmap, rect.ToSKRect(), paint);
+                m_canvas.DrawBitmap(pImage.m_bitmap, src, rect.ToSKRect(), paint);
             }
             else
-                m_canvas.DrawBitmap(pImage.m_bitmap, rect.ToSKRect());
+                m_canvas.DrawBitmap(pImage.m_bitmap, src, rect.ToSKRect());
 
             return (GResult.Ok);
         }
@@ -325,7 +337,8 @@ namespace GSystem
 
                         // Words are measured without the trailing space, but xoff includes the
                         // spaces already placed.
-                        if (xoff + wordSize > width)
+                        // The first word of a line stays on it even when wider than the width.
+                        if (xoff > 0 && xoff + wordSize > width)
                         {
                             xoff = 0;
                             y += lineSpace;
@@ -345,6 +358,8 @@ namespace GSystem
         public GResult TextOut(float x, float y, string pText, int len = -1,
             GTextFlags flags = GTextFlags.AlignLeft, int width = 0)
         {
+            if (len > 0 && len < pText.Length)
+                pText = pText.Substring(0, len);
             if (width != 0)
             {
                 if ((flags & GTextFlags.WordWrap) != 0)
@@ -355,8 +370,6 @@ namespace GSystem
                 }
                 else
                 {
-                    // Alignment uses the full text even when len asks for fewer characters, and
-                    // len is otherwise ignored on this path.
                     float totalWidth = m_paint.MeasureText(pText);
                     switch (flags & GTextFlags.AlignHorz)
                     {

@@ -38,6 +38,8 @@ public class GImageButton : Grid, IDisposable
 		get { return text; }
 		set { 
 			text = value;
+
+			m_view.InvalidateSurface();
 		}
 	}
 
@@ -99,8 +101,8 @@ public class GImageButton : Grid, IDisposable
 					if (Released != null)
 						Released.Invoke(sender, args);
 					
-					//Notify click
-					if (Clicked != null)
+					//Notify click, only when the touch ends on the button
+					if (Clicked != null && new Rectangle(Point.Zero, Bounds.Size).Contains(args.Location))
 						Clicked.Invoke(sender, args);
 				}
 			break;
@@ -126,11 +128,12 @@ public class GImageButton : Grid, IDisposable
 		// tall canvas.
 		if (Text != null) {
 			//Draw text
-			canvas.DrawText(Text, 20, info.Height - 20, new SKPaint() {
+			using SKPaint paint = new SKPaint() {
 				TextSize = 32,
 				IsAntialias = true,
 				Color = new SKColor(0,0,0),
-			});
+			};
+			canvas.DrawText(Text, 20, info.Height - 20, paint);
 		}
 	}
 }

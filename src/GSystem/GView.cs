@@ -92,6 +92,9 @@ namespace GSystem
 		}
 		public GResult SetBgImageFromFile(string pPath, bool cache = true)
 		{
+			// A label without an image has nowhere to show one.
+			if (m_image == null)
+				return GResult.NoObject;
 			// The image source is reloaded only when the path differs from the last one set, so
 			// repeated calls with the same path do nothing and still return Ok.
 			if (pPath != m_pImagePath)
@@ -124,9 +127,7 @@ namespace GSystem
 		public void SetStyle(GStyle pStyle, string pElementStyle)
 		{
 			GColor color;
-			// The background colour is read under the label element name, while the image is read
-			// under the frame element name.
-			if (pStyle.GetBgColor(GWindow.szElementLabel, pElementStyle, GWindow.szStateDefault, out color) == GResult.Ok)
+			if (pStyle.GetBgColor(GWindow.szElementFrame, pElementStyle, GWindow.szStateDefault, out color) == GResult.Ok)
 			{
 				SetBgColor(color);
 			}
@@ -236,6 +237,7 @@ namespace GSystem
 		public void Reset()
 		{
 			m_list.Clear();
+			m_selected = -1;
 		}
 		public int Count()
 		{

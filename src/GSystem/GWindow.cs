@@ -67,8 +67,7 @@ namespace GSystem
         // static
         public static GWindow CreateWindow(GWindowType type, string template, IGControlAdvise pAdvise = null, IGControlManager manager = null)
         {
-            // The window is always created as TopLevel, whatever type is passed in.
-            GWindow pRet = new GWindow(GWindowType.TopLevel);
+            GWindow pRet = new GWindow(type);
             GResult r =  pRet.LoadTemplate(template, pAdvise);
             if (r == GResult.Ok)
             {
