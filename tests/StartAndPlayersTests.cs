@@ -45,7 +45,8 @@ namespace Tests
         }
 
         // The engine's views: a button's new text is drawn, a cell window is a cell, a label
-        // without an image takes none, and a new style keeps the button's element style.
+        // without an image takes none, a new style keeps the button's element style and a
+        // slider's range can move above its old one.
         [Fact]
         public void EngineViewsKeepTheirParts()
         {
@@ -68,6 +69,8 @@ namespace Tests
                 styled.SetStyle(style, "sort");
                 styled.SetStyle(style, null);
                 Assert.Equal(144, button.Source.Width); // the sort image, not the default 300 wide
+
+                new GSlider(1, new Slider(), null, null).SetRange(10, 20); // wholly above the old 0..1
             });
         }
 
@@ -92,14 +95,6 @@ namespace Tests
             Assert.True(d.Shows("Do you want to delete Ann?"));
             d.Tap("Yes");
             Assert.Contains("rows=1", d.Screen());
-        }
-
-        // A slider's range can be moved wholly above its old one.
-        [Fact]
-        public void SliderRangeCanStartAboveTheOldMaximum()
-        {
-            GSystem.GSlider slider = new GSystem.GSlider(1, new Xamarin.Forms.Slider(), null, null);
-            slider.SetRange(10, 20);
         }
 
         [Fact]
