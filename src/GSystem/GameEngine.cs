@@ -175,8 +175,7 @@ namespace GSystem
 				pDC.FillRect(rect, bkg);
 
 			}
-			// If either design dimension is zero, scaling is disabled entirely. Note that the move
-			// code only requires one of them to be non-zero.
+			// If either design dimension is zero, scaling is disabled entirely, for moves too.
 			if(m_designWidth != 0 && m_designHeight != 0)
 			{
 				// The scale is recomputed on every background paint, so touch handling relies on a
@@ -284,6 +283,7 @@ namespace GSystem
 					{
 						pDC.TranslateTransform(-m_scrollPos.m_x, -m_scrollPos.m_y);
 					}
+					pDC.ScaleTransform(1 / m_scaleX, 1 / m_scaleY);
 					if (m_ignoreScroll)
 					{
 						pDC.TranslateTransform(-(float)rect.m_x, -(float)rect.m_y);
@@ -394,7 +394,7 @@ namespace GSystem
 					}
 					else
 					{
-						if (m_designWidth != 0 || m_designHeight != 0)
+						if (m_designWidth != 0 && m_designHeight != 0)
 						{
 							GRect absRect = pCtl.GetRect();
 
@@ -815,6 +815,8 @@ namespace GSystem
 			if (m_dragObject)
 			{
 				DragObjectEnd(pEvents);
+				// the source window still holds the touch's selection entry; let it end there too
+				GetEventWindow().OnTouchEventEnd(pCtl, id, pEvents);
 				return;
 			}
 			GameWindow pWindow;

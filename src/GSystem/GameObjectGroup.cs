@@ -176,7 +176,7 @@ namespace GSystem
 			for (int i = 0; i < m_objects.Count; i++)
 			{
 				GameObject pObject = m_objects[i];
-				pObject.Paint(pDC, pSelected, pAtRect);
+				pObject.Paint(pDC, rect, pSelected, pAtRect);
 			}
 		}
 

@@ -203,16 +203,18 @@ namespace GSystem
 				if (pBits.Length != 2)
 					return (GResult.Fail);
 
+				retVal = GResult.Ok;
 				for (int i = 0; i < count; i++)
 				{
 					string pST = string.Format("{0}_{1:00}.{2}", pBits[0], i, pBits[1]);
-					AddImage(pST, pConfig, pCtl, pSize);
+					if (AddImage(pST, pConfig, pCtl, pSize) != GResult.Ok)
+						retVal = GResult.Fail;
 				}
 
 			}
 			else
 			{
-				AddImage(pImageName, pConfig, pCtl, pSize);
+				retVal = AddImage(pImageName, pConfig, pCtl, pSize);
 			}
 
 
@@ -813,40 +815,49 @@ namespace GSystem
 					CropData pCrop = m_pImages.m_pCropData[idx];
 					// The crop rect is in source-image pixels and is scaled into the draw rect.
 					// Example: a crop x of 10 in a 100-wide source drawn 200 wide shifts the image
-					// by 20.
-					al.m_x += pCrop.rect.m_x * al.m_width / pCrop.size.m_cx;
-					al.m_y += pCrop.rect.m_y * al.m_height / pCrop.size.m_cy;
-					al.m_width = pCrop.rect.m_width * al.m_width / pCrop.size.m_cx;
-					al.m_height = pCrop.rect.m_height * al.m_height / pCrop.size.m_cy;
+					// by 20. A frame without crop data is drawn whole.
+					if (pCrop != null)
+					{
+						al.m_x += pCrop.rect.m_x * al.m_width / pCrop.size.m_cx;
+						al.m_y += pCrop.rect.m_y * al.m_height / pCrop.size.m_cy;
+						al.m_width = pCrop.rect.m_width * al.m_width / pCrop.size.m_cx;
+						al.m_height = pCrop.rect.m_height * al.m_height / pCrop.size.m_cy;
+					}
 				}
 
 				//Checks for if exceeds boundry then bottom to above.
 				if (((m_objFlags & 16u) != 0) && (m_constrain != null))
 				{
-					if ((al.m_y + al.m_height > (m_constrain.m_x + m_constrain.m_height)))
+					if ((al.m_y + al.m_height > (m_constrain.m_y + m_constrain.m_height)))
 					{
-						al.m_y = m_constrain.m_x + m_constrain.m_height - al.m_height;
+						al.m_y = m_constrain.m_y + m_constrain.m_height - al.m_height;
 						this.m_rect = al;
 					}
 				}
 
 				DrawImage(pDC, pAtRect != null ? pAtRect : al, m_pImages[idx], alpha);
 
-				if ((pSelected != null) && ((m_objFlags & 4u) != 0))
+				if ((pSelected is GRectFMutable sel) && ((m_objFlags & 4u) != 0))
 				{
-					pSelected = al;
+					sel.m_x = al.m_x;
+					sel.m_y = al.m_y;
+					sel.m_width = al.m_width;
+					sel.m_height = al.m_height;
 				}
 
 				if ((m_pImages2 != null) && (idx < m_pImages2.Count))
 				{
-					al = r;
+					al = new GRectFMutable(r);
 					if (m_pImages2.m_pCropData != null)
 					{
 						CropData pCrop = m_pImages2.m_pCropData[idx];
-						al.m_x += pCrop.rect.m_x * al.m_width / pCrop.size.m_cx;
-						al.m_y += pCrop.rect.m_y * al.m_height / pCrop.size.m_cy;
-						al.m_width = pCrop.rect.m_width * al.m_width / pCrop.size.m_cx;
-						al.m_height = pCrop.rect.m_height * al.m_height / pCrop.size.m_cy;
+						if (pCrop != null)
+						{
+							al.m_x += pCrop.rect.m_x * al.m_width / pCrop.size.m_cx;
+							al.m_y += pCrop.rect.m_y * al.m_height / pCrop.size.m_cy;
+							al.m_width = pCrop.rect.m_width * al.m_width / pCrop.size.m_cx;
+							al.m_height = pCrop.rect.m_height * al.m_height / pCrop.size.m_cy;
+						}
 					}
 					DrawImage(pDC, al, m_pImages2[idx], alpha);
 				}

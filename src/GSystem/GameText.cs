@@ -66,6 +66,7 @@ namespace GSystem
 			m_animatePos = new GPoint(sx, sy);
 			m_animateDelay = delay;
 			m_animateTime = time;
+			m_animateStart = GSystem.GetTime();
 		}
 
 
@@ -165,8 +166,8 @@ namespace GSystem
 
 
 		/// <summary>
-		/// Words are rebuilt only when word mode is on; with it off an older word array remains and
-		/// is still painted.
+		/// Words are rebuilt only when word mode is on; with it off an older word array is dropped
+		/// so the new text is painted.
 		/// </summary>
 		public GResult SetText(string pText)
 		{
@@ -174,6 +175,11 @@ namespace GSystem
 			if ((m_textFlags & 1) != 0)
 			{
 				ParseWords();
+			}
+			else
+			{
+				m_pWords = null;
+				m_nWords = 0;
 			}
 			return (GResult.Ok);
 		}
@@ -330,9 +336,12 @@ namespace GSystem
 					pDC.TextOut(x, y, m_pText, 0, m_align, m_width);
 				}
 
-				if (pSelected != null)
+				if (pSelected is GRectFMutable sel)
 				{
-					pSelected = new GRectF(m_objRect.m_x, m_objRect.m_y, m_objRect.m_width, m_objRect.m_height);
+					sel.m_x = m_objRect.m_x;
+					sel.m_y = m_objRect.m_y;
+					sel.m_width = m_objRect.m_width;
+					sel.m_height = m_objRect.m_height;
 				}
 			}
 		}
