@@ -190,8 +190,7 @@ namespace Tests
             using Driver d = Start();
             d.Tap("5x5");
             d.Tap(300, 200);
-            typeof(Device.Host).GetMethod("Gesture", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(d.Host, new object[] { new[] { Cell(2, 1), Cell(2, 4), Cell(2, 4) } });
+            d.Host.Gesture(new[] { Cell(2, 1), Cell(2, 4), Cell(2, 4) });
             d.Tap("Filled");
             d.Host.Wait(1500);
             Shows(d, Painted, Cell(2, 1));

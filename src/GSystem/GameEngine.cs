@@ -812,12 +812,11 @@ namespace GSystem
 
 		public void OnTouchEventEnd(GCustomControl pCtl, int id, GTouchEvents pEvents)
 		{
+			// A drag-copy ends here first; the window still holds the touch's selection entry, so
+			// the touch ends there as well.
 			if (m_dragObject)
 			{
 				DragObjectEnd(pEvents);
-				// the source window still holds the touch's selection entry; let it end there too
-				GetEventWindow().OnTouchEventEnd(pCtl, id, pEvents);
-				return;
 			}
 			GameWindow pWindow;
 			pWindow = GetEventWindow();

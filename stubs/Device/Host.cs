@@ -641,7 +641,7 @@ namespace Device
         }
 
         // One finger going down at the first point, through the others, and up at the last.
-        void Gesture(IList<(double X, double Y)> points)
+        public void Gesture(IList<(double X, double Y)> points)
         {
             VisualElement target = null;
             Rectangle bounds = Rectangle.Zero;
