@@ -349,11 +349,11 @@ namespace GSystem
             {
                 res = node.ReadAttributes(pXml, ref ch);
             }
-            bool olose;
+            bool close;
 
             // A '/' before '>' marks a self-closing tag: the node gets no content and Read is not
             // called for it.
-            if (olose = ch == '/')
+            if (close = ch == '/')
             {
                 res = pXml.GetChar(out ch);
             }
@@ -364,7 +364,7 @@ namespace GSystem
                     res = GResult.Fail;
                     pXml.LogError("'>' expected");
                 }
-                else if (!olose)
+                else if (!close)
                 {
                     res = node.Read(pXml);
                 }
@@ -382,7 +382,6 @@ namespace GSystem
             GResult res;
             int ch;
             StringBuilder m_msg = new StringBuilder();
-            string fixbuf;
 
             while ((res = pXml.GetChar(out ch)) == GResult.Ok)
             {
@@ -430,10 +429,7 @@ namespace GSystem
                 else
                     m_msg.Append((char)ch);
             }
-            fixbuf = XmlFixValue(m_msg.ToString());
-            res = SetValue(fixbuf);
-
-            return res;
+            return SetValue(XmlFixValue(m_msg.ToString()));
         }
         /////////////////////////////////////////////////////////////////////
         // Leitura e escrita no XML
@@ -461,21 +457,21 @@ namespace GSystem
         public GResult AddNode(GXmlNode pSrc, bool clone)
         {
             GResult res;
-            GXmlNode infoJogadores;
+            GXmlNode node;
 
             if (clone)
             {
-                res = pSrc.Clone(out infoJogadores);
+                res = pSrc.Clone(out node);
             }
             else
             {
                 res = GResult.Ok;
-                infoJogadores = pSrc;
+                node = pSrc;
             }
             if (res == GResult.Ok)
             {
-                infoJogadores.m_pParent = this;
-                m_nodes.Add(infoJogadores);
+                node.m_pParent = this;
+                m_nodes.Add(node);
             }
 
             return res;
@@ -856,8 +852,7 @@ namespace GSystem
             m_pRoot.Clear();
             m_pFile = pFile;
             m_pErrStream = pErrStream;
-            GResult res = m_pRoot.Read(this);
-            return res;
+            return m_pRoot.Read(this);
         }
         public GResult LoadFromFile(string pPath, bool encrypt = false, GStream pErrStream = null)
         {
