@@ -48,8 +48,6 @@ namespace XamarinDocs.TouchEffect.Droid
 
         private void OnTouch(object sender, System.EventArgs args)  // Method that runs for Android touch events
         {
-            TouchActionType touchActionType = TouchActionType.Cancelled;
-            Android.Views.View view = (Android.Views.View)sender;
             MotionEvent motionEvent = ((Android.Views.View.TouchEventArgs)args).Event;
             // Every other action, including a second finger's pointer down and up, is reported as
             // Cancel.
