@@ -32,7 +32,7 @@ namespace Tests
         {
             Web.ClearRequests();
             Web.SlowMs = 0;
-            InAppBillingStandIn.Owned.Clear();
+            InAppBillingImplementation.Owned.Clear();
             Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true;
             Driver d = new Driver();
             d.Type("bob");
@@ -68,10 +68,10 @@ namespace Tests
             d.Host.Link("?inapp=art_orchard");
             Until(d, "Purchase error (6), contact support@vendor.example");
             d.Tap("OK");
-            InAppBillingStandIn.Owned.Add("com.example.priced");
+            InAppBillingImplementation.Owned.Add("com.example.priced");
             d.Tap("Refresh");
             Until(d, "Art - Orchard - Download");
-            InAppBillingStandIn.Owned.Clear();
+            InAppBillingImplementation.Owned.Clear();
 
             Taps(d, "All Games", "Jigsaw - Lighthouse Coast - FREE");
             Web.SlowMs = 300;

@@ -8,10 +8,10 @@ namespace Plugin.Connectivity
 
     public static class CrossConnectivity
     {
-        public static ConnectivityStandIn Current { get; } = new ConnectivityStandIn();
+        public static ConnectivityImplementation Current { get; } = new ConnectivityImplementation();
     }
 
-    public class ConnectivityStandIn : IConnectivity
+    public class ConnectivityImplementation : IConnectivity
     {
         // The device program switches the network with this.
         public bool IsConnected { get; set; } = true;

@@ -75,10 +75,10 @@ namespace Plugin.InAppBilling
 
     public static class CrossInAppBilling
     {
-        public static IInAppBilling Current { get; } = new InAppBillingStandIn();
+        public static IInAppBilling Current { get; } = new InAppBillingImplementation();
     }
 
-    public class InAppBillingStandIn : IInAppBilling
+    public class InAppBillingImplementation : IInAppBilling
     {
         // Only tests touch these: products the store reports as bought, and whether it takes payment.
         public static HashSet<string> Owned { get; } = new HashSet<string>();
