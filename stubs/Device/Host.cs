@@ -673,7 +673,7 @@ namespace Device
             if (m_touchViews.TryGetValue(target, out Android.Views.View view))
             {
                 Android.Views.MotionEvent e = Android.Views.MotionEvent.Obtain(action, (float)(x - bounds.X), (float)(y - bounds.Y), (float)x, (float)y);
-                view.DispatchTouch(e);
+                view.DispatchTouchEvent(e);
                 e.Recycle();
                 return;
             }

@@ -294,7 +294,7 @@ namespace Android.Views
         }
 
         // The device program delivers a touch through this; returns whether a handler took it.
-        public bool DispatchTouch(MotionEvent e)
+        public bool DispatchTouchEvent(MotionEvent e)
         {
             EventHandler<TouchEventArgs> handler = Touch;
             if (handler == null)

@@ -50,12 +50,12 @@ namespace Xamarin.Forms.Platform.Android
             Device.PlatformServices = new AndroidPlatformServices(SynchronizationContext.Current ?? new SynchronizationContext());
             Device.Info = new AndroidDeviceInfo(metrics);
             Device.SetIdiom(TargetIdiom.Tablet);
-            DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+            DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             IsInitialized = true;
         }
     }
 
-    class SystemResourcesProvider : ISystemResourcesProvider
+    class ResourcesProvider : ISystemResourcesProvider
     {
         public IResourceDictionary GetSystemResources()
         {
