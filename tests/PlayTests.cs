@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The play jobs from the program's start: the painting, a puzzle, the options and the progress.
+    // Play from the program's start: the painting, a puzzle, the options and the progress.
     public class PlayTests
     {
         static readonly SKColor Covered = new SKColor(110, 140, 180), Painted = new SKColor(25, 25, 35),

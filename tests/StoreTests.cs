@@ -11,7 +11,8 @@ using Xunit;
 
 namespace Tests
 {
-    // Issue 8's jobs, each from the program's start, against the server and store stand-ins.
+    // My Games, the sets it brings, registration and help, each from the program's start, against
+    // the server and store stand-ins.
     public class StoreTests
     {
         static VendorServer Web => VendorServer.Shared;
