@@ -986,7 +986,7 @@ namespace Game
 			GWindow pCell = CreateTableCell(pTemplate);
 			if (pCell != null)
 			{
-				GLabel pLabel = pCell.FindControl(210) as GLabel;
+				GLabel pLabel = pCell.FindControl((int)PlayerItemCell.Id.PlayerLabel) as GLabel;
 				if (pLabel != null)
 				{
 					pLabel.SetText(pUserName);

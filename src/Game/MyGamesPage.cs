@@ -391,12 +391,12 @@ namespace Game
                 GInAppProduct pProduct = m_products[sel];
                 m_delGameIdx = sel;
                 string pMessage = string.Format("This will delete all of the data for {0}.  You can choose to re-download the game later for free, but all of your saved games (for this version) will be lost.", pProduct.m_pName);
-                m_pGame.QueryMessage("Delete Game", pMessage, 1, this, "Delete", "Cancel");
+                m_pGame.QueryMessage("Delete Game", pMessage, (int)MessageId.DeleteGame, this, "Delete", "Cancel");
             }
         }
         private void MyGamesRefresh()
         {
-            m_pRefreshMessage = m_pGame.QueryMessage("Updating", "Updating game list...", 2, this, "OK", null);
+            m_pRefreshMessage = m_pGame.QueryMessage("Updating", "Updating game list...", (int)MessageId.RefreshMsg, this, "OK", null);
             UpdateProducts(true, m_pEmail);
         }
         private void MyGamesSort()
@@ -628,7 +628,7 @@ namespace Game
         }
         private void DisplayDownloadOverlay()
         {
-            m_pDownloadOverlay = m_pGame.m_pCurrentWindow.Query("Download", "Downloading...", 0, this, "Cancel", null);
+            m_pDownloadOverlay = m_pGame.m_pCurrentWindow.Query("Download", "Downloading...", (int)MessageId.CancelDownload, this, "Cancel", null);
         }
         private void DismissDownloadOverlay()
         {
