@@ -2175,13 +2175,13 @@ namespace Game
 			{
 				pSqRect = m_playPage.m_Back.GetRect();
 			}
-			// For example, with a 2048-wide control the right offset is 20 pixels.
+			// For example, with a 2048-wide control the left offset is 20 pixels.
+			int leftOffset = (int)(10 * rect.m_width / DesignWidth);
+			int topOffset = (int)(12 * rect.m_height / DesignHeight);
 			int rightOffset = (int)(10 * rect.m_width / DesignWidth);
-			int leftOffset = (int)(12 * rect.m_height / DesignHeight);
-			int bottomOffset = (int)(10 * rect.m_width / DesignWidth);
-			int topOffset = (int)(16 * rect.m_height / DesignHeight);
+			int bottomOffset = (int)(16 * rect.m_height / DesignHeight);
 
-			GRectF areaRectF = new GRectF(rightOffset, leftOffset, gDest.m_width - rightOffset - bottomOffset, gDest.m_height - leftOffset - topOffset);
+			GRectF areaRectF = new GRectF(leftOffset, topOffset, gDest.m_width - leftOffset - rightOffset, gDest.m_height - topOffset - bottomOffset);
 			m_engine.Lock();
 			bool bSaved = false;
 			if (m_pPainter != null)
@@ -2712,22 +2712,22 @@ namespace Game
 			{
 				m_engine.Lock();
 				GRect rect = m_playPage.m_Puzzle.GetRect();
-				m_pPainter.Filled(m_engine, rect, out int x, out int result);
+				m_pPainter.Filled(m_engine, rect, out int filled, out int mistakes);
 				if (m_tutorialEngine.IsActive())
 				{
 					DoTutorialEngine(null, false);
 				}
 				m_engine.Unlock();
 				UpdateGameStatusInfo();
-				if (result != 0)
+				if (mistakes != 0)
 				{
 					PlaySoundEffect("Sounds/buzzer.mp3", 1.0f, 1);
 				}
 				else
 				{
-					// x drives the sound choice here; larger values pick longer paint sounds. A
-					// non-zero result plays the buzzer.
-					switch (x)
+					// filled drives the sound choice here; larger values pick longer paint sounds. A
+					// non-zero mistakes count plays the buzzer.
+					switch (filled)
 					{
 						case 0:
 							break;
@@ -2765,20 +2765,20 @@ namespace Game
 			{
 				m_engine.Lock();
 				GRect rect = m_playPage.m_Puzzle.GetRect();
-				m_pPainter.Empty(m_engine, rect, out int result, out int x);
+				m_pPainter.Empty(m_engine, rect, out int mistakes, out int emptied);
 				if (m_tutorialEngine.IsActive())
 				{
 					DoTutorialEngine(null, false);
 				}
 				m_engine.Unlock();
 				UpdateGameStatusInfo();
-				if (result != 0)
+				if (mistakes != 0)
 				{
 					PlaySoundEffect("Sounds/buzzer.mp3", 1f, 1);
 				}
 				else
 				{
-					switch (x)
+					switch (emptied)
 					{
 						case 0:
 							break;
@@ -3098,7 +3098,7 @@ namespace Game
 		/// </summary>
 		GResult ChoosePuzzle(bool tutorial = false)
 		{
-			string pNoUse;
+			string pCardSetId;
 			string pLastPuzzleName = null;
 			GetUserSignature();
 
@@ -3106,8 +3106,8 @@ namespace Game
 
 			if (!m_iInitialLoadingDone)
 			{
-				m_userAccounts.LoadCurrentPosition(m_pUserSignature, out pNoUse, out pLastPuzzleName);
-				m_iSelectedCardSetIndex = m_cardSetFileNameList.GetGuidIndex(pNoUse, -1);
+				m_userAccounts.LoadCurrentPosition(m_pUserSignature, out pCardSetId, out pLastPuzzleName);
+				m_iSelectedCardSetIndex = m_cardSetFileNameList.GetGuidIndex(pCardSetId, -1);
 			}
 
 			if (m_iSelectedCardSetIndex == -1)
