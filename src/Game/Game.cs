@@ -297,9 +297,7 @@ namespace Game
 
 		public bool IsCurrentVersion(string pProductId)
 		{
-			string szVersion = m_userAccounts.GetCurrentVersion();
-
-			return pProductId == szVersion;
+			return pProductId == m_userAccounts.GetCurrentVersion();
 		}
 
 		public void ErrorMessage(string title, string msg)
@@ -2325,8 +2323,7 @@ namespace Game
 					if (id == (int)Ids.PlayPuzzle)
 					{
 						m_engine.Lock();
-						GameObject pObj;
-						if ((pObj = m_engine.FindObjectAtPos((int)pPos.m_x, (int)pPos.m_y, true)) != null)
+						if (m_engine.FindObjectAtPos((int)pPos.m_x, (int)pPos.m_y, true) != null)
 						{
 							m_gameOver.Enable(false);
 						}
@@ -2378,8 +2375,7 @@ namespace Game
 		{
 			if (m_pPainter != null && !IsSolved())
 			{
-				int count;
-				if ((count = GetTouchPos(pEvents, out GPointF pPos)) == 1)
+				if (GetTouchPos(pEvents, out GPointF pPos) == 1)
 				{
 					if (id == (int)Ids.PlayPuzzle)
 					{

@@ -605,8 +605,7 @@ namespace Game
         private int GetMyGamesProductIdx(int idx)
         {
             GWindow pItem = m_List.GetItem(idx);
-            int prodIdx = (int)pItem.m_property;
-            return prodIdx;
+            return (int)pItem.m_property;
         }
         private GInAppProduct GetMyGamesProduct(int idx)
         {
