@@ -28,10 +28,10 @@ namespace Game
             AdTime = 5003,
             SolveNext = 9000,
             SolveAll = 9001,
-            StepContridict = 9002,
-            SolveContridict = 9003,
-            NextContridict = 9004,
-            BestContridict = 9005,
+            StepContradict = 9002,
+            SolveContradict = 9003,
+            NextContradict = 9004,
+            BestContradict = 9005,
             ZoomOut = 321,
             ZoomIn = 320,
             ShowVert = 322,
@@ -56,9 +56,9 @@ namespace Game
 
         public GButton m_SolveNext;
         public GButton m_SolveAll;
-        public GButton m_StepContridict;
-        public GButton m_SolveContridict;
-        public GButton m_NextContridict;
+        public GButton m_StepContradict;
+        public GButton m_SolveContradict;
+        public GButton m_NextContradict;
         public GButton m_ZoomOut;
         public GButton m_ZoomIn;
 
@@ -86,9 +86,9 @@ namespace Game
             m_Settings = pWindow.FindControl((int)Id.Settings) as GButton;
             m_SolveNext = pWindow.FindControl((int)Id.SolveNext) as GButton;
             m_SolveAll = pWindow.FindControl((int)Id.SolveAll) as GButton;
-            m_StepContridict = pWindow.FindControl((int)Id.StepContridict) as GButton;
-            m_SolveContridict = pWindow.FindControl((int)Id.SolveContridict) as GButton;
-            m_NextContridict = pWindow.FindControl((int)Id.NextContridict) as GButton;
+            m_StepContradict = pWindow.FindControl((int)Id.StepContradict) as GButton;
+            m_SolveContradict = pWindow.FindControl((int)Id.SolveContradict) as GButton;
+            m_NextContradict = pWindow.FindControl((int)Id.NextContradict) as GButton;
             m_ZoomOut = pWindow.FindControl((int)Id.ZoomOut) as GButton;
             m_ZoomIn = pWindow.FindControl((int)Id.ZoomIn) as GButton;
 
