@@ -1634,7 +1634,7 @@ namespace Game
 						DisplayMainWindow();
 					}
 					break;
-				case (int)Ids.OptionsTemp:
+				case (int)Ids.OptionsPlay:
 					DisplayOptionsWindow(WindowId.Play);
 					break;
 				case (int)Ids.Clear:
@@ -1699,7 +1699,7 @@ namespace Game
 				case (int)Ids.IgnoreErrors:
 					ToggleIgnoreErrors();
 					break;
-				case (int)Ids.CreateFirstPlayerHelp:
+				case (int)Ids.CreateFirstPlayer:
 					OnCreateFirstUser();
 					break;
 				case (int)Ids.Use5x5Restart:
@@ -2253,7 +2253,7 @@ namespace Game
 							break;
 					}
 					break;
-				case (int)Ids.PlayPaintingWide:
+				case (int)Ids.Map:
 					m_engine.Paint(pDC, rect);
 					break;
 			}
@@ -2364,7 +2364,7 @@ namespace Game
 							break;
 					}
 					break;
-				case (int)Ids.PlayPaintingWide:
+				case (int)Ids.Map:
 					m_engine.OnTouchEventBegin(pCtl, id, pEvents);
 					break;
 			}
@@ -2422,7 +2422,7 @@ namespace Game
 
 		public void OnTouchEventMove(GCustomControl pCtl, int id, GTouchEvents pEvents)
 		{
-			if (id == (int)Ids.PlayPaintingWide)
+			if (id == (int)Ids.Map)
 			{
 				m_engine.OnTouchEventMove(pCtl, id, pEvents);
 			}
@@ -2466,7 +2466,7 @@ namespace Game
 
 		public void OnTouchEventEnd(GCustomControl pCtl, int id, GTouchEvents pEvents)
 		{
-			if (id == (int)Ids.PlayPaintingWide)
+			if (id == (int)Ids.Map)
 			{
 				m_engine.OnTouchEventEnd(pCtl, id, pEvents);
 			}
