@@ -40,7 +40,7 @@ namespace Game
 
 		private static readonly int WPaintingOffsetX = 20;
 		private static readonly int WPaintingOffsetY = 10;
-		private static readonly int WPaintingWid = 1024 - 2 * WPaintingOffsetX;
+		private static readonly int WPaintingWid = DesignWidth - 2 * WPaintingOffsetX;
 		private static readonly int WPaintingHgt = 685;
 		private static readonly int NPaintingOffsetX = 163;
 		private static readonly int NPaintingOffsetY = 0;
