@@ -40,7 +40,7 @@ namespace Game
 
 		private static readonly int WPaintingOffsetX = 20;
 		private static readonly int WPaintingOffsetY = 10;
-		private static readonly int WPaintingWid = 1024 - 2 * WPaintingOffsetX;
+		private static readonly int WPaintingWid = DesignWidth - 2 * WPaintingOffsetX;
 		private static readonly int WPaintingHgt = 685;
 		private static readonly int NPaintingOffsetX = 163;
 		private static readonly int NPaintingOffsetY = 0;
@@ -297,9 +297,7 @@ namespace Game
 
 		public bool IsCurrentVersion(string pProductId)
 		{
-			string szVersion = m_userAccounts.GetCurrentVersion();
-
-			return pProductId == szVersion;
+			return pProductId == m_userAccounts.GetCurrentVersion();
 		}
 
 		public void ErrorMessage(string title, string msg)
@@ -986,7 +984,7 @@ namespace Game
 			GWindow pCell = CreateTableCell(pTemplate);
 			if (pCell != null)
 			{
-				GLabel pLabel = pCell.FindControl(210) as GLabel;
+				GLabel pLabel = pCell.FindControl((int)PlayerItemCell.Id.PlayerLabel) as GLabel;
 				if (pLabel != null)
 				{
 					pLabel.SetText(pUserName);
@@ -1636,7 +1634,7 @@ namespace Game
 						DisplayMainWindow();
 					}
 					break;
-				case (int)Ids.OptionsTemp:
+				case (int)Ids.OptionsPlay:
 					DisplayOptionsWindow(WindowId.Play);
 					break;
 				case (int)Ids.Clear:
@@ -1701,7 +1699,7 @@ namespace Game
 				case (int)Ids.IgnoreErrors:
 					ToggleIgnoreErrors();
 					break;
-				case (int)Ids.CreateFirstPlayerHelp:
+				case (int)Ids.CreateFirstPlayer:
 					OnCreateFirstUser();
 					break;
 				case (int)Ids.Use5x5Restart:
@@ -2175,13 +2173,13 @@ namespace Game
 			{
 				pSqRect = m_playPage.m_Back.GetRect();
 			}
-			// For example, with a 2048-wide control the right offset is 20 pixels.
+			// For example, with a 2048-wide control the left offset is 20 pixels.
+			int leftOffset = (int)(10 * rect.m_width / DesignWidth);
+			int topOffset = (int)(12 * rect.m_height / DesignHeight);
 			int rightOffset = (int)(10 * rect.m_width / DesignWidth);
-			int leftOffset = (int)(12 * rect.m_height / DesignHeight);
-			int bottomOffset = (int)(10 * rect.m_width / DesignWidth);
-			int topOffset = (int)(16 * rect.m_height / DesignHeight);
+			int bottomOffset = (int)(16 * rect.m_height / DesignHeight);
 
-			GRectF areaRectF = new GRectF(rightOffset, leftOffset, gDest.m_width - rightOffset - bottomOffset, gDest.m_height - leftOffset - topOffset);
+			GRectF areaRectF = new GRectF(leftOffset, topOffset, gDest.m_width - leftOffset - rightOffset, gDest.m_height - topOffset - bottomOffset);
 			m_engine.Lock();
 			bool bSaved = false;
 			if (m_pPainter != null)
@@ -2255,7 +2253,7 @@ namespace Game
 							break;
 					}
 					break;
-				case (int)Ids.PlayPaintingWide:
+				case (int)Ids.Map:
 					m_engine.Paint(pDC, rect);
 					break;
 			}
@@ -2325,8 +2323,7 @@ namespace Game
 					if (id == (int)Ids.PlayPuzzle)
 					{
 						m_engine.Lock();
-						GameObject pObj;
-						if ((pObj = m_engine.FindObjectAtPos((int)pPos.m_x, (int)pPos.m_y, true)) != null)
+						if (m_engine.FindObjectAtPos((int)pPos.m_x, (int)pPos.m_y, true) != null)
 						{
 							m_gameOver.Enable(false);
 						}
@@ -2367,7 +2364,7 @@ namespace Game
 							break;
 					}
 					break;
-				case (int)Ids.PlayPaintingWide:
+				case (int)Ids.Map:
 					m_engine.OnTouchEventBegin(pCtl, id, pEvents);
 					break;
 			}
@@ -2378,8 +2375,7 @@ namespace Game
 		{
 			if (m_pPainter != null && !IsSolved())
 			{
-				int count;
-				if ((count = GetTouchPos(pEvents, out GPointF pPos)) == 1)
+				if (GetTouchPos(pEvents, out GPointF pPos) == 1)
 				{
 					if (id == (int)Ids.PlayPuzzle)
 					{
@@ -2426,7 +2422,7 @@ namespace Game
 
 		public void OnTouchEventMove(GCustomControl pCtl, int id, GTouchEvents pEvents)
 		{
-			if (id == (int)Ids.PlayPaintingWide)
+			if (id == (int)Ids.Map)
 			{
 				m_engine.OnTouchEventMove(pCtl, id, pEvents);
 			}
@@ -2470,7 +2466,7 @@ namespace Game
 
 		public void OnTouchEventEnd(GCustomControl pCtl, int id, GTouchEvents pEvents)
 		{
-			if (id == (int)Ids.PlayPaintingWide)
+			if (id == (int)Ids.Map)
 			{
 				m_engine.OnTouchEventEnd(pCtl, id, pEvents);
 			}
@@ -2712,22 +2708,22 @@ namespace Game
 			{
 				m_engine.Lock();
 				GRect rect = m_playPage.m_Puzzle.GetRect();
-				m_pPainter.Filled(m_engine, rect, out int x, out int result);
+				m_pPainter.Filled(m_engine, rect, out int filled, out int mistakes);
 				if (m_tutorialEngine.IsActive())
 				{
 					DoTutorialEngine(null, false);
 				}
 				m_engine.Unlock();
 				UpdateGameStatusInfo();
-				if (result != 0)
+				if (mistakes != 0)
 				{
 					PlaySoundEffect("Sounds/buzzer.mp3", 1.0f, 1);
 				}
 				else
 				{
-					// x drives the sound choice here; larger values pick longer paint sounds. A
-					// non-zero result plays the buzzer.
-					switch (x)
+					// filled drives the sound choice here; larger values pick longer paint sounds. A
+					// non-zero mistakes count plays the buzzer.
+					switch (filled)
 					{
 						case 0:
 							break;
@@ -2765,20 +2761,20 @@ namespace Game
 			{
 				m_engine.Lock();
 				GRect rect = m_playPage.m_Puzzle.GetRect();
-				m_pPainter.Empty(m_engine, rect, out int result, out int x);
+				m_pPainter.Empty(m_engine, rect, out int mistakes, out int emptied);
 				if (m_tutorialEngine.IsActive())
 				{
 					DoTutorialEngine(null, false);
 				}
 				m_engine.Unlock();
 				UpdateGameStatusInfo();
-				if (result != 0)
+				if (mistakes != 0)
 				{
 					PlaySoundEffect("Sounds/buzzer.mp3", 1f, 1);
 				}
 				else
 				{
-					switch (x)
+					switch (emptied)
 					{
 						case 0:
 							break;
@@ -3098,7 +3094,7 @@ namespace Game
 		/// </summary>
 		GResult ChoosePuzzle(bool tutorial = false)
 		{
-			string pNoUse;
+			string pCardSetId;
 			string pLastPuzzleName = null;
 			GetUserSignature();
 
@@ -3106,8 +3102,8 @@ namespace Game
 
 			if (!m_iInitialLoadingDone)
 			{
-				m_userAccounts.LoadCurrentPosition(m_pUserSignature, out pNoUse, out pLastPuzzleName);
-				m_iSelectedCardSetIndex = m_cardSetFileNameList.GetGuidIndex(pNoUse, -1);
+				m_userAccounts.LoadCurrentPosition(m_pUserSignature, out pCardSetId, out pLastPuzzleName);
+				m_iSelectedCardSetIndex = m_cardSetFileNameList.GetGuidIndex(pCardSetId, -1);
 			}
 
 			if (m_iSelectedCardSetIndex == -1)
