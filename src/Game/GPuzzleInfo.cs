@@ -58,7 +58,7 @@ namespace Game
         public void SetPuzzleName(String puzzleName) { m_puzzleName = puzzleName; }
         public void SetWidth(Int32 newWidth) { m_width = newWidth; }
         public void SetHeight(Int32 newHeight) { m_height = newHeight; }
-        public void SetHintsLimit(Int32 newHitLimit) { m_iHints = newHitLimit; }
+        public void SetHintsLimit(Int32 newHintLimit) { m_iHints = newHintLimit; }
         public void SetMistakesLimit(Int32 newMistakeLimit) { m_iMistakes = newMistakeLimit; }
         public void SetTag(Int32 newTag) { m_iTag = newTag; }
 

@@ -94,8 +94,7 @@ namespace Game
                             string strCurrent;
                             string strSig;
                             int puzzleSize;
-                            string tag = "PuzzleSize";
-                            var bb = false;
+                            var useLargePuzzles = false;
                             bool mouseMessage = false;
 
                             pChild.GetTagString("version", out version);
@@ -107,11 +106,11 @@ namespace Game
                             // is checked only when it does not, and true maps to size 15. Save
                             // writes only PuzzleSize, so the older flag is gone after the next
                             // save.
-                            if ((pChild.GetTagInt(tag, out puzzleSize, 10) != GSystem.GResult.Ok)
-                            && (pChild.GetTagBool("UseLargePuzzles", out bb) == GSystem.GResult.Ok))
+                            if ((pChild.GetTagInt("PuzzleSize", out puzzleSize, 10) != GSystem.GResult.Ok)
+                            && (pChild.GetTagBool("UseLargePuzzles", out useLargePuzzles) == GSystem.GResult.Ok))
 
                             {
-                                if (bb)
+                                if (useLargePuzzles)
                                 {
                                     puzzleSize = 15;
                                 }
@@ -180,11 +179,11 @@ namespace Game
                     pRoot.AddTag("Email", m_pEmail);
                 }
 
-                pRoot.AddTagBool("Unlocked", m_unlocked, out pNode, out int foo);
-                pRoot.AddTagBool("FullVersion", m_fullVersion, out pNode, out foo);
-                pRoot.AddTagInt("Language", m_language, out pNode, out foo);
+                pRoot.AddTagBool("Unlocked", m_unlocked, out pNode, out int idx);
+                pRoot.AddTagBool("FullVersion", m_fullVersion, out pNode, out idx);
+                pRoot.AddTagInt("Language", m_language, out pNode, out idx);
 
-                pRoot.AddTag("Users", "", out pUsersNode, out foo);
+                pRoot.AddTag("Users", "", out pUsersNode, out idx);
 
                 if (pUsersNode != null)
                 {
@@ -311,12 +310,12 @@ namespace Game
         /// <summary>
         /// Each setter below does nothing when the current name matches no player.
         /// </summary>
-        public void SetCurrentOversizeMessage(bool count)
+        public void SetCurrentOversizeMessage(bool done)
         {
             UserAccount pUser;
             if ((pUser = m_users.FindUser(m_pCurrentUserName)) != null)
             {
-                pUser.m_oversizeMessage = count;
+                pUser.m_oversizeMessage = done;
             }
         }
         public bool GetCurrentDisplayImageMessage()
@@ -433,7 +432,7 @@ namespace Game
                 pUser.m_volume = volume;
             }
         }
-        public bool GetCurrentMousMessage()
+        public bool GetCurrentMouseMessage()
         {
             UserAccount pUser;
             if ((pUser = m_users.FindUser(m_pCurrentUserName)) != null)
@@ -442,7 +441,7 @@ namespace Game
             }
             return false;
         }
-        public void SetCurrentMousMessage(bool message)
+        public void SetCurrentMouseMessage(bool message)
         {
             UserAccount pUser;
             if ((pUser = m_users.FindUser(m_pCurrentUserName)) != null)
@@ -501,12 +500,12 @@ namespace Game
                 pUser.m_ignoreErrors = ignore;
             }
         }
-        public void SetCurrentPhone(bool ignore)
+        public void SetCurrentPhone(bool phone)
         {
             UserAccount pUser;
             if ((pUser = m_users.FindUser(m_pCurrentUserName)) != null)
             {
-                pUser.m_phone = ignore;
+                pUser.m_phone = phone;
             }
         }
 
@@ -636,10 +635,10 @@ namespace Game
         /// position.
         /// </summary>
         public void LoadCurrentPosition(string strUserSignature,
-        out string pStdCardSetId, out string pStrPuzzleName)
+        out string pStrCardSetId, out string pStrPuzzleName)
         {
             GSystem.GXml xml = new GSystem.GXml();
-            pStdCardSetId = null;
+            pStrCardSetId = null;
             pStrPuzzleName = null;
             string strFileName = string.Format("{0}{1}_current.xml", USER_ACCOUNTS_PATH, strUserSignature);
             if (xml.LoadFromFile(strFileName, false, null) == GSystem.GResult.Ok)
@@ -649,7 +648,7 @@ namespace Game
                 //  Find the top Node 
                 xml.GetRoot(out pRoot);
 
-                pRoot.GetTagString("CardSetGuid", out pStdCardSetId);
+                pRoot.GetTagString("CardSetGuid", out pStrCardSetId);
                 pRoot.GetTagString("PuzzleDescription", out pStrPuzzleName);
             }
         }
