@@ -76,17 +76,17 @@ namespace Game
                         pItem.GetXmlNode(out pNode);
                         if (pNode != null)
                         {
-                            string rColor;
-                            pNode.GetValue(out rColor);
-                            if (rColor != null)
+                            string pName;
+                            pNode.GetValue(out pName);
+                            if (pName != null)
                             {
-                                m_imageOrder.Add(rColor);
+                                m_imageOrder.Add(pName);
                             }
                         }
                         
                         // The advance is unconditional, which keeps a skipped item from stalling
                         // the loop.
-                        GResult pResult = pItem.NextSection(out pItem, true);
+                        pItem.NextSection(out pItem, true);
                     }
                 }
 

@@ -182,7 +182,6 @@ namespace Game
         {
             String fpath;
             GConfig pNewConfig;
-            int n = GetPuzzleInfoCount();
             GriddlerPuzzle.GetPuzzlePath(userSignature, cardId, currentVersion, out fpath);
             if (GConfig.CreateConfig(fpath, out pNewConfig, true) == GResult.Ok)
             {
@@ -198,7 +197,6 @@ namespace Game
             if (m_pPuzzleOrder != null)
             {
                 GConfig pNewConfig;
-                int n = GetPuzzleInfoCount();
                 String fpath;
                 GriddlerPuzzle.GetPuzzlePath(userSignature, cardId, currentVersion, out fpath);
                 if (GConfig.CreateConfig(fpath, out pNewConfig, false) == GResult.Ok)

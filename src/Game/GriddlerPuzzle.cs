@@ -404,13 +404,13 @@ namespace Game
             int i;
             for (int y = 0; y < m_height; y++)
             {
-                int filled_cnt = 0;
+                int empty_cnt = 0;
                 for (int x = 0; x < m_width; x++)
                 {
                     if (!IsFilledValue(x, y))
-                        filled_cnt++;
+                        empty_cnt++;
                 }
-                if (filled_cnt == m_width)
+                if (empty_cnt == m_width)
                 {
                     for (i = 0; i < m_width; i++)
                         SetValue(i, y, PuzzleCell.Uncovered_Empty);
@@ -419,13 +419,13 @@ namespace Game
 
             for (int x = 0; x < m_width; x++)
             {
-                int filled_cnt = 0;
+                int empty_cnt = 0;
                 for (int y = 0; y < m_height; y++)
                 {
                     if (!IsFilledValue(x, y))
-                        filled_cnt++;
+                        empty_cnt++;
                 }
-                if (filled_cnt == m_height)
+                if (empty_cnt == m_height)
                 {
                     for (i = 0; i < m_height; i++)
                         SetValue(x, i, PuzzleCell.Uncovered_Empty);
@@ -501,7 +501,7 @@ namespace Game
                         // stay in range.
                         m_height++;
                     }
-                    GResult result = pRow.NextSection(out pRow, true);
+                    pRow.NextSection(out pRow, true);
                 }
  
 
@@ -533,7 +533,7 @@ namespace Game
                         }
                     }
                     j++;
-                    GResult result = pRow.NextSection(out pRow, true);
+                    pRow.NextSection(out pRow, true);
                 }
 
             }
