@@ -596,8 +596,8 @@ namespace Game
 
       for (gy = 0; gy < nGrids; gy++)
       {
-        // cy is a horizontal position (the column's left edge), despite its name.
-        int cy = x0 + (gy * m_gridWidth);
+        // The column's left edge.
+        int cx = x0 + (gy * m_gridWidth);
         for (gx = 0; gx < 5; gx++)
         {
           int i = (gy * 5) + gx;
@@ -629,7 +629,7 @@ namespace Game
             // Clues stack upward from just above the grid, with the last value nearest to it.
             int rTop = pTop - (rCountFromBottom * lineHeight);
 
-            int rCenter = (int)(cy + ((m_tileWidth - te.m_cx) / 2));
+            int rCenter = (int)(cx + ((m_tileWidth - te.m_cx) / 2));
 
             pDC.TextOut(rCenter, rTop, s, 0, GTextFlags.AlignCenter, (int)Math.Ceiling(te.m_cx));
             if (k < 0)
@@ -649,7 +649,7 @@ namespace Game
                 DrawClueXCross(pDC, rCenter, rTop, (int)te.m_cx, (int)te.m_cy);
             }
           }
-          cy += m_tileWidth + m_tileSep;
+          cx += m_tileWidth + m_tileSep;
         }
       }
     } //PaintVerticalClues(...)
@@ -928,9 +928,9 @@ namespace Game
     } //ResetSelectedState(...)
 
     /// <summary>
-    /// Despite the name, this only sets bits (OR); it never clears them.
+    /// Adds the given flag bits (OR) and keeps the other bits.
     /// </summary>
-    public void ToggleSelectedState(int x, int y, PaintState toggleValue)
+    public void AddSelectedState(int x, int y, PaintState toggleValue)
     {
       int width = m_pPuzzle.GetWidth();
       int height = m_pPuzzle.GetHeight();
@@ -940,7 +940,7 @@ namespace Game
 
       PaintState state = m_stateMap[y * width + x];
       m_stateMap[y * width + x] = state | toggleValue;
-    } //ToggleSelectedState(...)
+    } //AddSelectedState(...)
 
     public void SetSelectedState(int x, int y, PaintState toggleValue)
     {
@@ -1034,7 +1034,7 @@ namespace Game
         }
       }
     }
-    void AnimateEmpting(GameEngine pEngine, GRect pRect)
+    void AnimateEmptying(GameEngine pEngine, GRect pRect)
     {
       int width = m_pPuzzle.GetWidth();
       int height = m_pPuzzle.GetHeight();
@@ -1253,7 +1253,7 @@ namespace Game
         m_endSelectedCell.m_x = m_startSelectedCell.m_x;
         m_endSelectedCell.m_y = m_startSelectedCell.m_y;
         SetCurrentSelectedCell(m_startSelectedCell.m_x, m_startSelectedCell.m_y);
-        ToggleSelectedState(m_currentSelectedCell.m_x, m_currentSelectedCell.m_y, PaintState.Temp);
+        AddSelectedState(m_currentSelectedCell.m_x, m_currentSelectedCell.m_y, PaintState.Temp);
         m_iPressed = true;
       }
     }
@@ -1270,17 +1270,17 @@ namespace Game
     {
 
 
-      GPoint pScrolPos;
+      GPoint pScrollPos;
       bool flag = false;
       // m_pRect is null until the first paint after Clear, and hit testing depends on the tile
       // layout.
       if ((m_pPuzzle.MistakeLimitIsReached()) || m_iSolved || m_pRect == null)
         return;
 
-      pScrolPos = pCtl.GetScrollPos(false);
-      if (m_showVertOverlay && pos.m_y - pScrolPos.m_y < m_gridRect.m_y)
+      pScrollPos = pCtl.GetScrollPos(false);
+      if (m_showVertOverlay && pos.m_y - pScrollPos.m_y < m_gridRect.m_y)
         return;
-      if (m_showHorzOverlay && pos.m_x - pScrolPos.m_x < m_gridRect.m_x)
+      if (m_showHorzOverlay && pos.m_x - pScrollPos.m_x < m_gridRect.m_x)
         return;
 
 
@@ -1346,11 +1346,11 @@ namespace Game
         int y1 = Math.Max(m_endSelectedCell.m_y, m_startSelectedCell.m_y);
         int d = Math.Max(Math.Abs(y1 - y0), Math.Abs(x1 - x0));
         if (d == 0)
-          ToggleSelectedState(m_startSelectedCell.m_x, m_startSelectedCell.m_y, PaintState.Temp);
+          AddSelectedState(m_startSelectedCell.m_x, m_startSelectedCell.m_y, PaintState.Temp);
         if (d == 1)
         {
-          ToggleSelectedState(m_startSelectedCell.m_x, m_startSelectedCell.m_y, PaintState.Temp);
-          ToggleSelectedState(m_endSelectedCell.m_x, m_endSelectedCell.m_y, PaintState.Temp);
+          AddSelectedState(m_startSelectedCell.m_x, m_startSelectedCell.m_y, PaintState.Temp);
+          AddSelectedState(m_endSelectedCell.m_x, m_endSelectedCell.m_y, PaintState.Temp);
         }
         if (d > 1)
         {
@@ -1367,7 +1367,7 @@ namespace Game
             {
               if (m_pFilterPuzzle == null || m_pFilterPuzzle.IsTutorialEngaged(xx, yy))
               {
-                ToggleSelectedState(xx, yy, PaintState.Temp);
+                AddSelectedState(xx, yy, PaintState.Temp);
                 SetCurrentSelectedCell(xx, yy);
               }
             }
@@ -1600,7 +1600,7 @@ namespace Game
 
         // Notifies the owner that the layout was recomputed.
         if (m_pEventAdvise != null)
-          m_pEventAdvise.Event(5000, 0);
+          m_pEventAdvise.Event((int)PainterEvent.Scrolling, 0);
       }
       GPoint pScrollPos = pCtl.GetScrollPos(false);
       // The panel stays fixed on screen, so it is drawn without the scroll offset.
@@ -1828,7 +1828,7 @@ namespace Game
       int width = m_pPuzzle.GetWidth();
       int height = m_pPuzzle.GetHeight();
 
-      AnimateEmpting(pEngine, pRect);
+      AnimateEmptying(pEngine, pRect);
 
       for (int y = 0; y < height; y++)
         for (int x = 0; x < width; x++)
