@@ -270,8 +270,6 @@ namespace Game
     /// </summary>
     private void GetCell(int cx, int cy, out GRectF pCellRect, GRectF boundRect)
     {
-      int width = m_pPuzzle.GetWidth();
-      int height = m_pPuzzle.GetHeight();
       if (m_pRect != null)
       {
         // The rectangles are stored with the padded stride of PaintTiles.
@@ -305,10 +303,10 @@ namespace Game
     /// </summary>
     void ComputeGridLayout(int dim, int minTileWidth, int maxTileWidth)
     {
-      float tileScale = ((float)dim / (float)Design_GridWidth);
+      float tileScale = ((float)dim / Design_GridWidth);
 
-      int iSep = (int)((float)(Design_TileSep) * tileScale);
-      int iTileWidth = (int)((float)Design_TileWidth * tileScale);
+      int iSep = (int)(Design_TileSep * tileScale);
+      int iTileWidth = (int)(Design_TileWidth * tileScale);
       // A separator never drops below 1 pixel, so grid lines stay visible on small grids.
       if (iSep <= 0)
         iSep = 1;
@@ -319,7 +317,7 @@ namespace Game
       if (RestrictSize() && iTileWidth < minTileWidth)
         iTileWidth = minTileWidth;
       // The user scale is applied after the min/max clamp, so zoom can go beyond both limits.
-      iTileWidth = (int)(((float)iTileWidth) * m_scale);
+      iTileWidth = (int)(iTileWidth * m_scale);
 
       // One 5x5 block holds 5 tiles and 6 separators.
       m_gridWidth = (6 * iSep) + (5 * iTileWidth);
@@ -493,7 +491,7 @@ namespace Game
               tutorFillColor = m_tutorialFillColor;
               // m_flashing cycles from 0 to 126, so the tutorial highlight pulses between
               // transparent and about half opacity.
-              tutorFillColor.m_alpha = (float)m_flashing / 255.0f;
+              tutorFillColor.m_alpha = m_flashing / 255.0f;
               pDC.FillRect(r, tutorFillColor);
             }
           }
@@ -508,7 +506,6 @@ namespace Game
       GSizeF te;
       string s;
 
-      int lines = 5 * nGrids+1;
       pDC.SetFont(m_pNormalFont);
      
       flags = GTextFlags.AlignRight;
@@ -518,12 +515,11 @@ namespace Game
 
       // Vertical offset that centres the text line inside a tile row.
       int oversize = (m_tileWidth - m_textHeight) / 2;
-      int yCenter = m_textWidth / 2;
 
 
-      int pLeft = (int)(x0 - m_textWidth);
+      int pLeft = x0 - m_textWidth;
       int pRight = (int)(x0 +  nGrids * m_gridWidth + ((float)m_textWidth /2) );
-      int vSep = (int)(y0);
+      int vSep = y0;
 
       for (gy = 0; gy < nGrids; gy++)
       {
@@ -533,7 +529,7 @@ namespace Game
           int[] horzClueArray = m_pPuzzle.BuildHorzClueArray(i);
 
           int cx = pLeft;
-          int cy = (int)(vSep);
+          int cy = vSep;
 
           // Row clues are laid out right to left, starting from the last value, leftward from one
           // digit width before the grid.
@@ -544,7 +540,6 @@ namespace Game
 
             pDC.GetTextExtent(s, 0, out te);
 
-            int cn = (horzClueArray.Length - count);
             int yc = cy + oversize;
             cx -= (int)(te.m_cx);
             // Negative clue values are drawn in the marked colour with a red cross. The absolute
@@ -578,7 +573,6 @@ namespace Game
       GSizeF te;
       string s;
 
-      int lines = m_pPuzzle.GetWidth() + 1;
       pDC.SetFont(m_pNormalFont);
       int gx;
       int gy;
@@ -1000,7 +994,7 @@ namespace Game
           if (m_pPuzzle.IsFilledValue(x, y))
           {
             // TILE --------------
-            GRectFMutable fr = new GRectFMutable((float)pRect.m_x, (float)pRect.m_y, (float)pRect.m_width, (float)pRect.m_height);
+            GRectFMutable fr = new GRectFMutable(pRect.m_x, pRect.m_y, pRect.m_width, pRect.m_height);
             GetCell(x, y, out cr, fr);
             cx = (int)(cr.m_x + cr.m_width / 2);
             cy = (int)(cr.m_y + cr.m_height / 2);
@@ -1015,7 +1009,7 @@ namespace Game
           }
           else //BREAK ===============
           {
-            GRectFMutable fr = new GRectFMutable((float)pRect.m_x, (float)pRect.m_y, (float)pRect.m_width, (float)pRect.m_height);
+            GRectFMutable fr = new GRectFMutable(pRect.m_x, pRect.m_y, pRect.m_width, pRect.m_height);
             GetCell(x, y, out cr, fr);
             cx = (int)(cr.m_x + cr.m_width / 2);
             cy = (int)(cr.m_y + cr.m_height / 2);
@@ -1058,7 +1052,7 @@ namespace Game
             continue;
           if (m_pPuzzle.IsFilledValue(x, y))
           {
-            GRectFMutable fr = new GRectFMutable((float)pRect.m_x, (float)pRect.m_y, (float)pRect.m_width, (float)pRect.m_height);
+            GRectFMutable fr = new GRectFMutable(pRect.m_x, pRect.m_y, pRect.m_width, pRect.m_height);
             GetCell(x, y, out cr, fr);
             cx = (int)(cr.m_x + cr.m_width / 2);
             cy = (int)(cr.m_y + cr.m_height / 2);
@@ -1073,7 +1067,7 @@ namespace Game
           }
           else //BREAK ===============
           {
-            GRectFMutable fr = new GRectFMutable((float)pRect.m_x, (float)pRect.m_y, (float)pRect.m_width, (float)pRect.m_height);
+            GRectFMutable fr = new GRectFMutable(pRect.m_x, pRect.m_y, pRect.m_width, pRect.m_height);
             GetCell(x, y, out cr, fr);
             cx = (int)(cr.m_x + cr.m_width / 2);
             cy = (int)(cr.m_y + cr.m_height / 2);
@@ -1115,7 +1109,7 @@ namespace Game
             continue;
 
 
-          GRectFMutable fr = new GRectFMutable((float)pRect.m_x, (float)pRect.m_y, (float)pRect.m_width, (float)pRect.m_height);
+          GRectFMutable fr = new GRectFMutable(pRect.m_x, pRect.m_y, pRect.m_width, pRect.m_height);
           GetCell(x, y, out cr, fr);
           cx = (int)(cr.m_x + cr.m_width / 2);
           cy = (int)(cr.m_y + cr.m_height / 2);
@@ -1145,7 +1139,6 @@ namespace Game
 
 
       int width = m_pPuzzle.GetWidth();
-      int height = m_pPuzzle.GetHeight();
 
       float delay = 0.0f;
       for (int i = 0; i < cellCount; i++)
@@ -1155,7 +1148,7 @@ namespace Game
         if (m_pPuzzle.IsFilledValue(tx, ty))
         {
           //TILE
-          GRectFMutable fr = new GRectFMutable((float)pRect.m_x, (float)pRect.m_y, (float)pRect.m_width, (float)pRect.m_height);
+          GRectFMutable fr = new GRectFMutable(pRect.m_x, pRect.m_y, pRect.m_width, pRect.m_height);
           GetCell(tx, ty, out cr, fr);
           cx = (int)(cr.m_x + cr.m_width / 2);
           cy = (int)(cr.m_y + cr.m_height / 2);
@@ -1173,7 +1166,7 @@ namespace Game
         if (!m_pPuzzle.IsFilledValue(tx, ty))
         {
           //BREAK
-          GRectFMutable fr = new GRectFMutable((float)pRect.m_x, (float)pRect.m_y, (float)pRect.m_width, (float)pRect.m_height);
+          GRectFMutable fr = new GRectFMutable(pRect.m_x, pRect.m_y, pRect.m_width, pRect.m_height);
           GetCell(tx, ty, out cr, fr);
           cx = (int)(cr.m_x + cr.m_width / 2);
           cy = (int)(cr.m_y + cr.m_height / 2);
@@ -1391,11 +1384,11 @@ namespace Game
       newScrollPos = pCtl.GetScrollPos(true);
       oldScrollPos = pCtl.GetScrollPos(false);
       boundRect = pCtl.GetRect();
-      pt = new GPointMutable((int)oldScrollPos.m_x, (int)oldScrollPos.m_y);
+      pt = new GPointMutable(oldScrollPos.m_x, oldScrollPos.m_y);
 
       if (m_scrollVert)
       {
-        int height = (int)m_canvasSize.m_cy - boundRect.m_height;
+        int height = m_canvasSize.m_cy - boundRect.m_height;
         // The top trigger zone is the clue overlay when that is shown, otherwise 30 pixels.
         int pHeight = m_showVertOverlay && m_oversizeY ? m_gridRect.m_y : 30;
         int pBottom = boundRect.m_height - 30;
@@ -1533,7 +1526,7 @@ namespace Game
           newScrollPos.m_y = (scrollPos.m_y * size.m_cy) / m_canvasSize.m_cy;
 
         m_canvasSize = size;
-        pCtl.SetCanvasSize((int)m_canvasSize.m_cx, (int)m_canvasSize.m_cy, true);
+        pCtl.SetCanvasSize(m_canvasSize.m_cx, m_canvasSize.m_cy, true);
         pCtl.SetScrollPos(newScrollPos.m_x, newScrollPos.m_y, 0);
 
         GPoint newScrollPos2 = pCtl.GetScrollPos(false);
@@ -1681,7 +1674,7 @@ namespace Game
         pScrollPos = new GPointMutable(pCtl.GetScrollPos(false));
         GColor pColor=new GColor(0.694f, 0.624f, 0.425f, 0.8f);
         GRect rect = pCtl.GetRect();
-        GRectFMutable r = new GRectFMutable((float)pScrollPos.m_x, 0, (float)rect.m_width, (float)m_gridRect.m_y);
+        GRectFMutable r = new GRectFMutable(pScrollPos.m_x, 0, rect.m_width, m_gridRect.m_y);
         // The overlay band is pinned to the top of the view and covers the area above the grid, so
         // clues are drawn over it.
         pDC.TranslateTransform(0, pScrollPos.m_y);
@@ -1709,7 +1702,7 @@ namespace Game
         GColor pColor = new GColor(0.694f, 0.624f, 0.425f, 0.8f);
        
         GRect rect = pCtl.GetRect();
-        GRectFMutable r = new GRectFMutable(0, (float)pScrollPos.m_y, (float)m_gridRect.m_x, (float)rect.m_height);
+        GRectFMutable r = new GRectFMutable(0, pScrollPos.m_y, m_gridRect.m_x, rect.m_height);
         // The left overlay band is pinned to the left of the view in the same way.
         pDC.TranslateTransform(pScrollPos.m_x, 0);
         pDC.FillRect(r, pColor);
