@@ -101,7 +101,7 @@ namespace GSystem
 		/// negated low 32 bits of the time.
 		/// </summary>
 		private static Random m_random = new Random((int)(DateTimeOffset.Now.ToUnixTimeMilliseconds() * 0x0ffffffffL));
-		private static long k_firstTime = 0;
+		private static long m_firstTime = 0;
 
 		public static int GRandN(int max)
 		{
@@ -115,11 +115,11 @@ namespace GSystem
 		public static float GetTime()
 		{
 			long time = DateTimeOffset.Now.ToUnixTimeMilliseconds();
-			if (k_firstTime == 0)
+			if (m_firstTime == 0)
 			{
-				k_firstTime = time;
+				m_firstTime = time;
 			}
-			return (time - k_firstTime) / 1000.0f;
+			return (time - m_firstTime) / 1000.0f;
 		}
 
 		public static long GetTimeMillis()
@@ -198,8 +198,7 @@ namespace GSystem
 		public static string GetDataFolder()
 		{
 			string szRet = FileSystem.AppDataDirectory;
-			var fslh = Directory.GetParent(szRet);
-			szRet = fslh.FullName;
+			szRet = Directory.GetParent(szRet).FullName;
 			return szRet + "/app_data";
 		}
 
@@ -285,8 +284,7 @@ namespace GSystem
 
 		private static string GetResourcePath()
 		{
-			string szRet = GDevice.GetResourcePath();
-			return szRet;
+			return GDevice.GetResourcePath();
 		}
 
 		/// <summary>
