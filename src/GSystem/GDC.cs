@@ -123,9 +123,9 @@ namespace GSystem
             {
                 pText = pText.Substring(0, len);
             }
-            float x = (float)m_paint.MeasureText(pText, ref bounds);
+            float x = m_paint.MeasureText(pText, ref bounds);
             // Height is the font's recommended line spacing, not the height of these characters.
-            float y = (float)m_paint.GetFontMetrics(out SKFontMetrics metrics);
+            float y = m_paint.GetFontMetrics(out SKFontMetrics metrics);
             pRet = new GSizeF(x, y);
             return GResult.Ok;
         }
@@ -167,7 +167,7 @@ namespace GSystem
             paint.Color = ConvertColor(color);
             // SKCanvas.DrawRect with four floats takes x, y, width and height, so the GRectF
             // fields map directly.
-            m_canvas.DrawRect((float)rect.m_x, (float)rect.m_y, (float)rect.m_width, (float)rect.m_height, paint);
+            m_canvas.DrawRect(rect.m_x, rect.m_y, rect.m_width, rect.m_height, paint);
             return (GResult.Ok);
         }
 
@@ -177,7 +177,7 @@ namespace GSystem
             using SKPaint paint = m_paint.Clone();
             paint.Style = SKPaintStyle.Stroke;
             paint.Color = ConvertColor(color);
-            m_canvas.DrawRect((float)rect.m_x, (float)rect.m_y, (float)rect.m_width, (float)rect.m_height, paint);
+            m_canvas.DrawRect(rect.m_x, rect.m_y, rect.m_width, rect.m_height, paint);
             return (GResult.Ok);
         }
 
@@ -242,7 +242,7 @@ namespace GSystem
             }
             foreach (GPointFMutable p in pPoints)
             {
-                SKPoint mapped = matrix.MapPoint((float)p.m_x, (float)p.m_y);
+                SKPoint mapped = matrix.MapPoint(p.m_x, p.m_y);
                 p.m_x = mapped.X;
                 p.m_y = mapped.Y;
             }
@@ -266,11 +266,9 @@ namespace GSystem
             pPoints[1] = new SKPoint(pVector.m_cx, pVector.m_cy);
 
             SKPoint[] pMapped = matrix.MapPoints(pPoints);
-            GSizeF   newVector = new GSizeF(
+            return new GSizeF(
                 (pMapped[1].X - pMapped[0].X),
                 (pMapped[1].Y - pMapped[0].Y));
-
-            return (newVector);
         }
 
         public GResult SetColor(GColor color)
@@ -317,7 +315,7 @@ namespace GSystem
             GTextFlags flags, int width)
         {
             float spaceWidth = m_paint.MeasureText(" ");
-            float lineSpace = (float)m_paint.GetFontMetrics(out SKFontMetrics metrics);
+            float lineSpace = m_paint.GetFontMetrics(out SKFontMetrics metrics);
             if (len > 0 && len < pText.Length)
                 pText = pText.Substring(0, len);
 
