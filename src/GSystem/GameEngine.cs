@@ -286,7 +286,7 @@ namespace GSystem
 					pDC.ScaleTransform(1 / m_scaleX, 1 / m_scaleY);
 					if (m_ignoreScroll)
 					{
-						pDC.TranslateTransform(-(float)rect.m_x, -(float)rect.m_y);
+						pDC.TranslateTransform(-rect.m_x, -rect.m_y);
 					}
 				}
 				// Events queued by objects during painting are delivered only after painting
@@ -373,8 +373,8 @@ namespace GSystem
 				// drifting through accumulated rounding.
 				int dx = pos.m_x - pSele.m_selPos.m_x;
 				int dy = pos.m_y - pSele.m_selPos.m_y;
-				int xx = Math.Abs(dx);
-				int xy = Math.Abs(dy);
+				int adx = Math.Abs(dx);
+				int ady = Math.Abs(dy);
 
 				GRectMutable rect = new GRectMutable(pSele.m_selRect);
 					
@@ -382,7 +382,7 @@ namespace GSystem
 				// in the future, we can take magnitude (using a vector) but
 				// this is just ok for now.
 
-				if (pSele.m_movingObject || xx > 10 || xy > 10)
+				if (pSele.m_movingObject || adx > 10 || ady > 10)
 				{
 					// are we attempting to drag copy this object?
 					if (!pSele.m_movingObject && (pSele.m_pObject.m_objFlags & GameObjectFlags.DragCopy) != 0)
@@ -896,7 +896,7 @@ namespace GSystem
 		GSize m_size = null;
 		static string m_deviceId = null;
 		double m_scale = 1;
-		GStyle[] m_pStyles = new GStyle[3];
+		GStyle[] m_pStyles = new GStyle[(int)GWindowType.Count];
 
 		public GApplication(GApp.App app)
         {
