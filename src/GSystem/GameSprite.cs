@@ -334,8 +334,8 @@ namespace GSystem
 			m_rect.m_height = rect.m_height;
 			// The path origin is the rect centre, since Paint centres the image on the computed
 			// point.
-			m_startPos.m_x = (int)(rect.m_x + rect.m_width / 2);
-			m_startPos.m_y = (int)(rect.m_y + rect.m_height / 2);
+			m_startPos.m_x = rect.m_x + rect.m_width / 2;
+			m_startPos.m_y = rect.m_y + rect.m_height / 2;
 			m_pos.m_width = rect.m_width;
 			m_pos.m_height = rect.m_height;
 		}
@@ -504,7 +504,7 @@ namespace GSystem
 			// what remains.
 			for (count = 0; count < m_pFrames.Count - 1; count++)
 			{
-				f += (float)m_pFrames[count].time;
+				f += m_pFrames[count].time;
 				if (f >= elapsed)
 					break;
 			}
@@ -592,7 +592,7 @@ namespace GSystem
 		{
 
 			// Bit 4 clones the list so later changes by the caller do not move this sprite.
-			if ((flags & 0x04) != 0)
+			if ((flags & (int)GameSpriteFlags.CopyPath) != 0)
 			{
 				m_pPath = pPath.Clone();
 			}
@@ -621,12 +621,12 @@ namespace GSystem
 			if (Math.Abs(day) < 0.0000001f)
 				m_scale.m_cy = 0;
 			else
-				m_scale.m_cy = (float)(dy / day);
+				m_scale.m_cy = dy / day;
 
 			if (Math.Abs(dax) < 0.0000001f)
 				m_scale.m_cx = 0;
 			else
-				m_scale.m_cx = (float)(dx / dax);
+				m_scale.m_cx = dx / dax;
 			m_complete = false;
 		}
 
@@ -726,7 +726,7 @@ namespace GSystem
 				y = m_pPath[count - 1].y;
 
 				// Flag bit 2 snaps to the segment start instead of interpolating along it.
-				if ((m_flags & 2) == 0)
+				if ((m_flags & (int)GameSpriteFlags.Jump) == 0)
 				{
 					float t2x = m_pPath[count].x;
 					float t2y = m_pPath[count].y;
@@ -784,16 +784,16 @@ namespace GSystem
 						// Counts whole cycles completed; a change marks a cycle boundary, and
 						// without a path and without flag bit 1 a finished cycle ends the
 						// animation.
-						int l1 = (int)((t - m_imageTime) / m_imageRate);
-						if (m_imageCycle != l1)
+						int cycle = (int)((t - m_imageTime) / m_imageRate);
+						if (m_imageCycle != cycle)
 						{
 							if (m_pAdvise != null)
 							{
 								m_pAdvise.Event(this, GameObjectEventType.ImageCycled);
 							}
-							m_imageCycle = l1;
+							m_imageCycle = cycle;
 
-							if ((m_pPath == null) && ((m_flags & 1) == 0))
+							if ((m_pPath == null) && ((m_flags & (int)GameSpriteFlags.Repeat) == 0))
 							{
 								done = true;
 							}
@@ -826,7 +826,7 @@ namespace GSystem
 				}
 
 				//Checks for if exceeds boundry then bottom to above.
-				if (((m_objFlags & 16u) != 0) && (m_constrain != null))
+				if (((m_objFlags & (uint)GameObjectFlag.Reposition) != 0) && (m_constrain != null))
 				{
 					if ((al.m_y + al.m_height > (m_constrain.m_y + m_constrain.m_height)))
 					{
@@ -837,7 +837,7 @@ namespace GSystem
 
 				DrawImage(pDC, pAtRect != null ? pAtRect : al, m_pImages[idx], alpha);
 
-				if ((pSelected is GRectFMutable sel) && ((m_objFlags & 4u) != 0))
+				if ((pSelected is GRectFMutable sel) && ((m_objFlags & GameObjectFlags.ShowRect) != 0))
 				{
 					sel.m_x = al.m_x;
 					sel.m_y = al.m_y;
@@ -868,16 +868,16 @@ namespace GSystem
 			{
 				// Flag bit 1 loops by restarting the clocks; otherwise completion is reported
 				// once, guarded by m_complete.
-				if ((m_flags & 1) != 0)
+				if ((m_flags & (int)GameSpriteFlags.Repeat) != 0)
 				{
 					m_scaleTime = m_startTime = t;
 				}
 				else
 				{
-					if ((m_flags & 8) != 0)
+					if ((m_flags & (int)GameSpriteFlags.Hide) != 0)
 					{
 						// Flag bit 8 sets object flag 64 on completion.
-						m_objFlags |= 64u;
+						m_objFlags |= GameObjectFlags.Hidden;
 					}
 
 					if (!m_complete)
