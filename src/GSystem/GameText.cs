@@ -126,7 +126,7 @@ namespace GSystem
 			bool bRet = base.HitTest(pt, out pDist);
 			m_selected = -1;
 
-			if (bRet && ((m_textFlags & 1) != 0))
+			if (bRet && ((m_textFlags & (int)GameTextFlags.ParseWords) != 0))
 			{
 				SelectWordFromPos(pt);
 			}
@@ -172,7 +172,7 @@ namespace GSystem
 		public GResult SetText(string pText)
 		{
 			m_pText = pText;
-			if ((m_textFlags & 1) != 0)
+			if ((m_textFlags & (int)GameTextFlags.ParseWords) != 0)
 			{
 				ParseWords();
 			}
