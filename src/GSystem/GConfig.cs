@@ -674,7 +674,7 @@ namespace GSystem
             return pRet != null ? GResult.Ok : GResult.Fail;
         }
 
-        private GResult WriteGGuid(string pTag, Guid guid)
+        private GResult WriteGuid(string pTag, Guid guid)
         {
             return WriteString(pTag, guid.ToString(), false);
         }
@@ -795,8 +795,7 @@ namespace GSystem
             // same tag; idx is the new node's sibling index.
             if ((res = m_pRoot.AddTag(pTag, null, out GXmlNode pTagNode, out idx)) == GResult.Ok)
             {
-                GConfig pSec = new GConfig(this, m_pXml, pTagNode, idx);
-                pRet = pSec;
+                pRet = new GConfig(this, m_pXml, pTagNode, idx);
             }
             return res;
         }
