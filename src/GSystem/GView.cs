@@ -229,7 +229,7 @@ namespace GSystem
 				return GResult.NoObject;
 
 			// Every row takes the design height of the most recently added item.
-			m_listView.RowHeight = (int)pItem.m_designHeight;
+			m_listView.RowHeight = pItem.m_designHeight;
 			m_list.Add(pItem.m_cell);
 
 			return GResult.Ok;

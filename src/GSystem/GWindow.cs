@@ -345,7 +345,7 @@ namespace GSystem
         {
             // Rect is converted from design pixels to fractions of the design size, e.g. x=100 on
             // an 800-wide design gives 0.125.
-            Rectangle r = new Rectangle((double)GScaleX(rect.m_x), (double)GScaleY(rect.m_y), (double)GScaleX(rect.m_width), (double)GScaleY(rect.m_height));
+            Rectangle r = new Rectangle(GScaleX(rect.m_x), GScaleY(rect.m_y), GScaleX(rect.m_width), GScaleY(rect.m_height));
             SetPositionAbs(ctl, r);
         }
         /// <summary>
@@ -498,8 +498,7 @@ namespace GSystem
         {
             int id = GetControlIdFromName(pName);
             // create native control for image and text
-            Label pLabel = new Label { BackgroundColor = Color.Transparent };
-            Label pText = pLabel;
+            Label pText = new Label { BackgroundColor = Color.Transparent };
             Image pImage = new Image();
             SetPosition(pImage, rect);
             SetPosition(pText, rect);
@@ -585,9 +584,8 @@ namespace GSystem
             int id = GetControlIdFromName(pName);
             SkiaSharp.Views.Forms.SKCanvasView pCanvas = new SkiaSharp.Views.Forms.SKCanvasView();
             
-            Grid pGrid = new Grid();
-            pGrid.Children.Add(pCanvas);
-            Grid pChild = pGrid;
+            Grid pChild = new Grid();
+            pChild.Children.Add(pCanvas);
             SetPosition(pChild, rect);
             AddControl(pChild);
             GCustomControl pCtl = new GCustomControl(id, pChild, pCanvas, rect, pAdvise);
