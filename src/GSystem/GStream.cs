@@ -63,7 +63,7 @@ namespace GSystem
 			if (m_lastCh != -1)
 			{
 				pRet = m_lastCh;
-				m_lastCh =- 1;
+				m_lastCh = -1;
 				return GResult.Ok;
 			}
 			pRet = -1;
